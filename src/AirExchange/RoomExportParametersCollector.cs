@@ -137,8 +137,8 @@ namespace TalbeTra.Modules.AirExchange
         {
             var blockNumberEntry = m_roomReplaceParameters.BlockNumberEntry;
 
-            // Unknown means no block source was chosen, so the JSON gets null for block.
-            if (blockNumberEntry.Type == EntryType.Unknown)
+            // None means no block source was chosen, so the JSON gets null for block.
+            if (blockNumberEntry.Type == EntryType.None)
             {
                 return null;
             }

@@ -1,4 +1,4 @@
-using TalbeTra.Modules.ConsumptionsSumming.Properties;
+using static TalbeTra.Modules.ConsumptionsSumming.Properties;
 using Renga;
 
 using System;

@@ -129,7 +129,7 @@ namespace TalbeTra.Modules.ConsumptionsSumming
             IDimension dimension;
 
             // Every profile other than Circle is read as rectangular.
-            if (Utils.DuctType(m_app, duct, out dimension) == DuctProfile.Circle)
+            if (Utils.DuctType(m_app, duct, out dimension) == DuctProfile.DuctProfile_Circle)
             {
                 CircleDimension circleDimension = dimension as CircleDimension;
                                 double circleDuctSquare = Utils.CalculateCircleDuctSquare(circleDimension.Diameter);

@@ -129,7 +129,7 @@ namespace TalbeTra.Modules.ConsumptionsSumming
             {
                 Guid        = new Guid("f01a2ebb-d73d-40e6-966c-420c33f9756e"),
                 Description = new PropertyDescription() { Name = "AE. Расход вентиляции (м³/ч)",
-                                                          Type = PropertyType.Double }
+                                                          Type = PropertyType.PropertyType_Double }
             };
 
         internal static readonly Utils.Property Speed =
@@ -137,7 +137,7 @@ namespace TalbeTra.Modules.ConsumptionsSumming
             {
                 Guid        = new Guid("93bbafb5-1a69-47db-aad7-3b88c59a0208"),
                 Description = new PropertyDescription() { Name = "AE. Скорость (м/с)",
-                                                          Type = PropertyType.Double }
+                                                          Type = PropertyType.PropertyType_Double }
             };
     }
 }

@@ -131,7 +131,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
         private DataGridViewTextBoxColumn Column2;
         private ContextMenuStrip contextMenuStrip1;
         private ToolStripMenuItem копироватьToolStripMenuItem;
-        private RichTextBox richTextBox1;
+        protected RichTextBox richTextBox1;
         private Button button1;
         /// <summary>
         /// The first SelectionChanged is skipped. This keeps the grid's automatic initial selection

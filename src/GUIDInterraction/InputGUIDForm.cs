@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Renga;
+using Color = System.Drawing.Color;
 
 namespace TalbeTra.Modules.GUIDInterraction
 {

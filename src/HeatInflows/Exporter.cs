@@ -9,7 +9,7 @@ using Newtonsoft.Json;
 
 using Renga;
 
-using static TalbeTra.Modules.HeatInflows.Utils;
+using static TalbeTra.Utils;
 
 
 namespace TalbeTra.Modules.HeatInflows
@@ -30,7 +30,7 @@ namespace TalbeTra.Modules.HeatInflows
 
         private Dictionary<RoomExportParams, List<WindowExportParams>> CollectOwningRoomByWindowsExportParams(RoomReplaceParameters roomReplaceParameters)
         {
-            IModelObjectCollection currentModelObjects = getCurrentModel(m_app).GetObjects();
+            IModelObjectCollection currentModelObjects = m_app.getCurrentModel().GetObjects();
             WindowExportParametersCollector windowExportParametersCollector = new WindowExportParametersCollector(ref m_app, ref currentModelObjects, roomReplaceParameters);
             int[] selectedObjectIds = (int[])m_app.Selection.GetSelectedObjects();
             if (selectedObjectIds.Length == 0)
@@ -60,7 +60,7 @@ namespace TalbeTra.Modules.HeatInflows
         /// </summary>
         private static readonly System.Windows.Forms.SaveFileDialog m_saveFileDialog = new System.Windows.Forms.SaveFileDialog()
         {
-            Title = $"{TalbeTra.Modules.HeatInflows.Utils.CompanyName}. {HeatInflowsModule.ModuleName}. Сохраните файл для экспорта",
+            Title = $"{TalbeTra.Utils.CompanyName}. {HeatInflowsModule.ModuleName}. Сохраните файл для экспорта",
             InitialDirectory = DownloadsPath,
             Filter = "Json files (*.json)|*.json",
             RestoreDirectory = true,
@@ -149,7 +149,7 @@ namespace TalbeTra.Modules.HeatInflows
             // The timestamp keeps the default file name unique from one export to the next, down
             // to the second.
             saveFileDialog.FileName = $"heat_inflows_data_{DateTime.Now:yyyyMMdd_HHmmss}";
-            if (saveFileDialog.ShowDialog(TalbeTra.Modules.HeatInflows.Utils.OwnerFormForFileDialogForms) != System.Windows.Forms.DialogResult.OK)
+            if (saveFileDialog.ShowDialog(TalbeTra.Utils.OwnerFormForFileDialogForms) != System.Windows.Forms.DialogResult.OK)
             {
                 // Null means the user cancelled; Export passes it on and the caller quits without
                 // showing a message.
@@ -220,7 +220,7 @@ namespace TalbeTra.Modules.HeatInflows
             var ownPlacementCurve = baseline.GetBaselineInCS(ownPlacement);
             // A polyline is split into its segments so each wall side can be matched separately;
             // any other curve type is used whole.
-            if (ownPlacementCurve.Curve2DType == Curve2DType.eCurve2DTypePolyCurve)
+            if (ownPlacementCurve.Curve2DType == Curve2DType.PolyCurve2D)
             {
                 var polyCurve = ownPlacementCurve as IPolyCurve2D;
                 for (var j = 0; j < polyCurve.GetSegmentCount(); j++)

@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 using Renga;
 
-using static TalbeTra.Modules.HeatInflows.Utils;
+using static TalbeTra.Utils;
 
 
 namespace TalbeTra.Modules.HeatInflows
@@ -118,7 +118,7 @@ namespace TalbeTra.Modules.HeatInflows
 
         private List<IModelObject> SetWindowsOrientationImpl(double trueNorthAngle)
         {
-            IModelObjectCollection currentModelObjects = getCurrentModel(m_app).GetObjects();
+            IModelObjectCollection currentModelObjects = m_app.getCurrentModel().GetObjects();
             int[] selectedObjectIds = (int[])m_app.Selection.GetSelectedObjects();
 
             List<IModelObject> windows;

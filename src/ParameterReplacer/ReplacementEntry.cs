@@ -15,6 +15,35 @@ namespace TalbeTra.Modules.ParameterReplacer
         public string Name { get; set; }
         public Guid Guid;
         public PropertyType ValueType;
+
+        public static ReplacementEntry DefaultEntry = new ReplacementEntry()
+        {
+            Type = EntryType.Defeault,
+            Name = "По умолчанию",
+        };
+
+        public static ReplacementEntry NoneEntry = new ReplacementEntry()
+        {
+            Type = EntryType.None,
+            Name = "(нет)",
+        };
+
+        /// <summary>
+        /// The default sources of area and volume: the room's own quantities, shown as "default".
+        /// </summary>
+        public static ReplacementEntry DefaultAreaEntry = new ReplacementEntry()
+        {
+            Type = EntryType.Quantity,
+            Guid = Quantities.NetFloorArea,
+            Name = "По умолчанию",
+        };
+
+        public static ReplacementEntry DefaultVolumeEntry = new ReplacementEntry()
+        {
+            Type = EntryType.Quantity,
+            Guid = Quantities.NetVolume,
+            Name = "По умолчанию",
+        };
         public override bool Equals(object obj)
         {
             // The exact runtime type is compared, so an instance of a subclass is never equal to a

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Windows.Forms;
 using System.Drawing;
 using Renga;
+using Color = System.Drawing.Color;
 
 namespace TalbeTra.Modules.SectionsSelection
 {

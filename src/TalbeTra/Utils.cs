@@ -239,7 +239,7 @@ namespace TalbeTra
         /// </summary>
         /// <param name="app">Указатель на объект приложения</param>
         /// <returns>Текущая модель</returns>
-        public static IModel getCurrentModel(IApplication app)
+        public static IModel getCurrentModel(this IApplication app)
         {
             return app.Project.Model;
         }
@@ -642,7 +642,7 @@ namespace TalbeTra
             {
                 ShowMessageBox("Выполнение алгоритма приостановлено.\n" + ex.Message, MessageBoxIcon.Warning);
             }
-            catch (SectionSelector.StylesNotFoundException ex)
+            catch (Modules.SectionsSelection.SectionSelector.StylesNotFoundException ex)
             {
                 ShowMessageBox("Выполнение алгоритма приостановлено.\n" + ex.Message, MessageBoxIcon.Warning);
             }
@@ -657,8 +657,8 @@ namespace TalbeTra
 
         /// <summary>
         /// Определяет, что параметром объекта является Диаметр Воздуховода или размеры Воздуховода (высота и ширина).
-        /// В первом случае, возвращает <c>DuctProfile.Round</c>.
-        /// Во втором случае, возвращает <c>DuctProfile.Rectangular</c>
+        /// В первом случае, возвращает <c>DuctProfile.DuctProfile_Circle</c>.
+        /// Во втором случае, возвращает <c>DuctProfile.DuctProfile_Rectangular</c>
         /// </summary>
         /// <param name="app">Renga.IApplication</param>
         /// <param name="duct">Renga.IModelObject Воздуховода</param>
@@ -682,7 +682,7 @@ namespace TalbeTra
 
                 ductDimension = new CircleDimension(diameter);
 
-                return DuctProfile.Round;
+                return DuctProfile.DuctProfile_Circle;
 
             }
 
@@ -696,7 +696,7 @@ namespace TalbeTra
 
                 ductDimension = new RectDimension(height, width);
 
-                return DuctProfile.Rectangular;
+                return DuctProfile.DuctProfile_Rectangular;
             }
 
             throw new Exception("Ошибка при получении параметров воздуховода");

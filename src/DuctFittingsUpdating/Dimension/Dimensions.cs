@@ -14,7 +14,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.Dimension
 
         public string GetShapeStr()
         {
-            return Shape == DuctProfile.Rect ? "rectangle" : "circle";
+            return Shape == DuctProfile.DuctProfile_Rectangular ? "rectangle" : "circle";
         }
 
         /// <summary>
@@ -29,7 +29,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.Dimension
                 {
                     IPortDuctParams connectParams = objectWithPorts.GetByIndex(i).PortConnectionParams as IPortDuctParams;
 
-                    if (connectParams.DuctProfile == DuctProfile.Circle)
+                    if (connectParams.DuctProfile == DuctProfile.DuctProfile_Circle)
                         return new CircleDimension(connectParams.NominalDiameter);
                     else
                         return new RectDimension(connectParams.NominalHeight, connectParams.NominalWidth);
@@ -47,7 +47,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.Dimension
 
             IPortDuctParams connectParams = objectWithPorts.GetByIndex(idx).PortConnectionParams as IPortDuctParams;
 
-            if (connectParams.DuctProfile == DuctProfile.Circle)
+            if (connectParams.DuctProfile == DuctProfile.DuctProfile_Circle)
                 return new CircleDimension(connectParams.NominalDiameter);
             else
                 return new RectDimension(connectParams.NominalHeight, connectParams.NominalWidth);
@@ -79,7 +79,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.Dimension
         public readonly double Diameter;
         public CircleDimension(double diameter)
         {
-            Shape = DuctProfile.Circle;
+            Shape = DuctProfile.DuctProfile_Circle;
             Diameter = diameter;
         }
 
@@ -104,7 +104,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.Dimension
         public double HydraulicDiameter => Sqaure / (Height + Width);
         public RectDimension(double height, double width)
         {
-            Shape = DuctProfile.Rect;
+            Shape = DuctProfile.DuctProfile_Rectangular;
             Height = height;
             Width = width;
         }

@@ -9,7 +9,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.DimensionParams
     /// </summary>
     internal class CouplingDimensionParams : IDimensionParams
     {
-        public (Guid, double) DiameterParam;
+        public (Guid guid, double value) DiameterParam;
 
         /// <summary>
         /// If "dimensions.diameter" was never parsed, this set holds only the empty Guid.

@@ -3,7 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using Renga;
 using TalbeTra.Modules.Aerodynamics.RoutePathInteraction.RouteExporter.ExportParams;
-using TalbeTra.Modules.ConsumptionsSumming.Properties;
+using static TalbeTra.Modules.ConsumptionsSumming.Properties;
 
 namespace TalbeTra.Modules.Aerodynamics.RoutePathInteraction.RouteExporter
 {

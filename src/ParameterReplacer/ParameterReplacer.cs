@@ -4,48 +4,16 @@ using System.Collections.Generic;
 using Renga;
 
 
-namespace TalbeTra.Modules.AirExchange
+namespace TalbeTra.Modules.ParameterReplacer
 {
-    /// <summary>
-    /// Compared by default struct equality, field by field, so a chosen property matches a listed
-    /// one only if its type, id, name and property type are all unchanged.
-    /// </summary>
-    public struct ReplacementEntry
-    {
-        public EntryType Type;
-        public Guid Guid;
-        public string Name;
-        public PropertyType PropertyType;
-
-        public static ReplacementEntry DefaultEntry = new ReplacementEntry()
-        {
-            Type = EntryType.Defeault,
-            Name = "По умолчанию",
-        };
-
-        public static ReplacementEntry NoneEntry = new ReplacementEntry()
-        {
-            Type = EntryType.None,
-            Name = "(нет)",
-        };
-    };
-
-
-    public enum EntryType
-    {
-        None,
-        Defeault,
-        Property,
-    };
-
-    
-    public struct ReplaceParameters
+    public struct RoomReplaceParameters
     {
         public ReplacementEntry LevelEntry;
         public ReplacementEntry NumberEntry;
         public ReplacementEntry NameEntry;
         public ReplacementEntry SquareEntry;
         public ReplacementEntry HeightEntry;
+        public ReplacementEntry VolumeEntry;
         public ReplacementEntry BlockNumberEntry;
     }
 
@@ -54,23 +22,25 @@ namespace TalbeTra.Modules.AirExchange
     {
         readonly IApplication m_app;
         readonly ParameterReplacementForm m_replacementForm;
-        ReplaceParameters m_currentReplaceParameters;
+        RoomReplaceParameters m_currentReplaceParameters;
 
         /// <summary>
-        /// Block number starts as "none" and the other roles start on the default source.
+        /// Block number starts as "none", area and volume on the room's quantities, and the other
+        /// roles on the default source.
         /// </summary>
         public ParameterReplacer(IApplication app)
         {
             m_app = app;
             m_replacementForm = new ParameterReplacementForm();
 
-            m_currentReplaceParameters = new ReplaceParameters()
+            m_currentReplaceParameters = new RoomReplaceParameters()
             {
                 LevelEntry = ReplacementEntry.DefaultEntry,
                 NumberEntry = ReplacementEntry.DefaultEntry,
                 NameEntry = ReplacementEntry.DefaultEntry,
-                SquareEntry = ReplacementEntry.DefaultEntry,
+                SquareEntry = ReplacementEntry.DefaultAreaEntry,
                 HeightEntry = ReplacementEntry.DefaultEntry,
+                VolumeEntry = ReplacementEntry.DefaultVolumeEntry,
                 BlockNumberEntry = ReplacementEntry.NoneEntry
             };
         }
@@ -96,7 +66,7 @@ namespace TalbeTra.Modules.AirExchange
         /// Validation reads the project's property list, so it is skipped when no project is open.
         /// In that case the stored mapping is returned as it is.
         /// </summary>
-        public ReplaceParameters GetReplaceParameters()
+        public RoomReplaceParameters GetReplaceParameters()
         {
             if (m_app.HasProject())
             {
@@ -126,7 +96,7 @@ namespace TalbeTra.Modules.AirExchange
                             Type = EntryType.Property,
                             Guid = id,
                             Name = name,
-                            PropertyType = type }
+                            ValueType = type }
                     );
                 }
             }
@@ -149,8 +119,8 @@ namespace TalbeTra.Modules.AirExchange
 
         /// <summary>
         /// A choice whose property was removed, renamed or retyped no longer equals any listed
-        /// entry, so it falls back. Block number falls back to "none" and every other role falls
-        /// back to "default".
+        /// entry, so it falls back. Block number falls back to "none", area and volume to the room's
+        /// quantities, and every other role falls back to "default".
         /// </summary>
         void CheckReplaceParameters(List<ReplacementEntry> roomProperties)
         {
@@ -164,10 +134,13 @@ namespace TalbeTra.Modules.AirExchange
                 m_currentReplaceParameters.NameEntry = ReplacementEntry.DefaultEntry;
 
             if (!roomProperties.Contains(m_currentReplaceParameters.SquareEntry))
-                m_currentReplaceParameters.SquareEntry = ReplacementEntry.DefaultEntry;
+                m_currentReplaceParameters.SquareEntry = ReplacementEntry.DefaultAreaEntry;
 
             if (!roomProperties.Contains(m_currentReplaceParameters.HeightEntry))
                 m_currentReplaceParameters.HeightEntry = ReplacementEntry.DefaultEntry;
+
+            if (!roomProperties.Contains(m_currentReplaceParameters.VolumeEntry))
+                m_currentReplaceParameters.VolumeEntry = ReplacementEntry.DefaultVolumeEntry;
 
             if (!roomProperties.Contains(m_currentReplaceParameters.BlockNumberEntry))
                 m_currentReplaceParameters.BlockNumberEntry = ReplacementEntry.NoneEntry;
