@@ -70,7 +70,8 @@ namespace RengaHost
             m_details.Columns.Add("", 110);
             m_details.Columns.Add("Имя", 260);
             m_details.Columns.Add("Значение", 220);
-            var split = new SplitContainer { Dock = DockStyle.Fill, SplitterDistance = 500 };
+            var split = new SplitContainer { Dock = DockStyle.Fill };
+            Load += (s, e) => split.SplitterDistance = 500;
             split.Panel1.Controls.Add(m_objects);
             split.Panel2.Controls.Add(m_details);
 
