@@ -41,7 +41,11 @@ namespace TalbeTra.Tests
         /// Clicks a panel button. Each modal dialog it opens goes to the next handler; the plug-in's
         /// message boxes are read and closed. Returns the messages shown.
         /// </summary>
-        public static List<string> Click(string button, params Action<Form>[] dialogs)
+        public static List<string> Click(string button, params Action<Form>[] dialogs) =>
+            Answer(() => Host.UI.FindButton(button).Trigger(), dialogs);
+
+        /// <summary>Runs an action the way Click does, answering the modal dialogs it opens.</summary>
+        public static List<string> Answer(System.Action action, params Action<Form>[] dialogs)
         {
             var messages = new List<string>();
             var handlers = new Queue<Action<Form>>(dialogs);
@@ -82,7 +86,7 @@ namespace TalbeTra.Tests
             timer.Start();
             try
             {
-                Host.UI.FindButton(button).Trigger();
+                action();
             }
             finally
             {
@@ -102,6 +106,18 @@ namespace TalbeTra.Tests
             Controls<ComboBox>(form).First(c => c.GetType() == typeof(ComboBox) && c.DropDownStyle == ComboBoxStyle.DropDown).Text = path;
             ((Button)form.AcceptButton).PerformClick();
         };
+
+        /// <summary>Answers a system grid: chooses the rows' systems and presses OK.</summary>
+        public static Action<Form> ChooseSystems(params int[] rows) => form =>
+        {
+            var grid = Controls<DataGridView>(form).Single();
+            grid.ClearSelection();
+            foreach (var row in rows)
+                grid.Rows[row].Cells[1].Selected = true;
+            ((Button)form.AcceptButton).PerformClick();
+        };
+
+        public static Renga.IProperty Property(int id, Guid property) => Object(id).GetProperties().Get(property);
 
         public static Action<Form> Cancel => form => form.DialogResult = DialogResult.Cancel;
 
