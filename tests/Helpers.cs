@@ -113,7 +113,10 @@ namespace TalbeTra.Tests
             var grid = Controls<DataGridView>(form).Single();
             grid.ClearSelection();
             foreach (var row in rows)
-                grid.Rows[row].Cells[1].Selected = true;
+                grid.Rows[row].Selected = true;
+            // Mono's grid does not report a selection cleared from code, as a user's click would be.
+            typeof(DataGridView).GetMethod("OnSelectionChanged", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Instance)
+                .Invoke(grid, new object[] { EventArgs.Empty });
             ((Button)form.AcceptButton).PerformClick();
         };
 
