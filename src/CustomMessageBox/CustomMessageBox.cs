@@ -10,15 +10,7 @@ namespace TalbeTra.CustomMessageBox
     {
         public CustomMessageBox(string message, MessageBoxIcon icon)
         {
-            Text = Utils.CompanyName;
-            Icon = Utils.PngToIcon(Utils.MainIconPath);
-            TopMost = true;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
+            FormStyle.Apply(this, null, true);
             Padding = new Padding(12);
 
             var layout = new TableLayoutPanel { AutoSize = true, ColumnCount = 2, Dock = DockStyle.Fill };
@@ -33,21 +25,9 @@ namespace TalbeTra.CustomMessageBox
                 Font = new Font("Segoe UI", 9.75F),
             }, 1, 0);
 
-            var okButton = new Button
-            {
-                Text = "OK",
-                DialogResult = DialogResult.OK,
-                FlatStyle = FlatStyle.Flat,
-                BackColor = Utils.CyanBlue,
-                ForeColor = Color.White,
-                Size = new Size(75, 23),
-                Anchor = AnchorStyles.None,
-                Margin = new Padding(0, 12, 0, 0),
-            };
-            okButton.FlatAppearance.MouseOverBackColor = Utils.Cyan;
-            okButton.FlatAppearance.MouseDownBackColor = Utils.Blue;
-            okButton.FlatAppearance.BorderColor = Utils.CyanBlue;
-            okButton.FlatAppearance.BorderSize = 0;
+            var okButton = FormStyle.OkButton();
+            okButton.Anchor = AnchorStyles.None;
+            okButton.Margin = new Padding(0, 12, 0, 0);
             layout.Controls.Add(okButton, 0, 1);
             layout.SetColumnSpan(okButton, 2);
 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
-using Color = System.Drawing.Color;
 
 namespace TalbeTra.Modules.ParameterReplacer
 {
@@ -18,16 +17,7 @@ namespace TalbeTra.Modules.ParameterReplacer
 
         public ParameterReplacementForm()
         {
-            Text = $"{Utils.CompanyName}. Замена параметров экспорта";
-            Icon = Utils.PngToIcon(Utils.MainIconPath);
-            TopMost = true;
-            FormBorderStyle = FormBorderStyle.FixedDialog;
-            MaximizeBox = false;
-            MinimizeBox = false;
-            StartPosition = FormStartPosition.CenterScreen;
-            AutoSize = true;
-            AutoSizeMode = AutoSizeMode.GrowAndShrink;
-            Font = new Font("Segoe UI", 9F);
+            FormStyle.Apply(this, "Замена параметров экспорта", true);
 
             var layout = new TableLayoutPanel { AutoSize = true, ColumnCount = 2, Padding = new Padding(12), Dock = DockStyle.Fill };
             foreach (var (label, comboBox) in new[] {
@@ -43,11 +33,7 @@ namespace TalbeTra.Modules.ParameterReplacer
 
             var buttons = new FlowLayoutPanel { AutoSize = true, Anchor = AnchorStyles.Right };
             var cancelButton = new Button { Text = "Отмена", DialogResult = DialogResult.Cancel, Size = new Size(75, 23) };
-            var okButton = new Button { Text = "OK", DialogResult = DialogResult.OK, Size = new Size(75, 23), FlatStyle = FlatStyle.Flat, BackColor = Utils.CyanBlue, ForeColor = Color.White };
-            okButton.FlatAppearance.MouseOverBackColor = Utils.Cyan;
-            okButton.FlatAppearance.MouseDownBackColor = Utils.Blue;
-            okButton.FlatAppearance.BorderColor = Utils.CyanBlue;
-            okButton.FlatAppearance.BorderSize = 0;
+            var okButton = FormStyle.OkButton();
             buttons.Controls.Add(okButton);
             buttons.Controls.Add(cancelButton);
             layout.Controls.Add(buttons);

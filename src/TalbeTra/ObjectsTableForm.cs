@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Linq;
 using System.Windows.Forms;
 using Renga;
-using Color = System.Drawing.Color;
 
 namespace TalbeTra
 {
@@ -14,7 +13,7 @@ namespace TalbeTra
     public class ObjectsTableForm : Form
     {
         protected readonly DataGridView Grid = new DataGridView();
-        protected readonly Button OkButton = new Button();
+        protected readonly Button OkButton = FormStyle.OkButton();
         protected readonly FlowLayoutPanel ButtonsPanel = new FlowLayoutPanel();
         private readonly ISelection m_selection;
         private readonly int m_idColumn;
@@ -24,12 +23,8 @@ namespace TalbeTra
         {
             m_selection = selection;
             m_idColumn = idColumn;
-            Text = $"{Utils.CompanyName}. {title}";
-            Icon = Utils.PngToIcon(Utils.MainIconPath);
-            TopMost = true;
-            StartPosition = FormStartPosition.CenterScreen;
+            FormStyle.Apply(this, title, false);
             ClientSize = new Size(640, 360);
-            Font = new Font("Segoe UI", 9F);
 
             Grid.Dock = DockStyle.Fill;
             Grid.AllowUserToAddRows = false;
@@ -45,16 +40,6 @@ namespace TalbeTra
             Grid.ContextMenuStrip = new ContextMenuStrip();
             Grid.ContextMenuStrip.Items.Add(copyItem);
 
-            OkButton.Text = "OK";
-            OkButton.DialogResult = DialogResult.OK;
-            OkButton.FlatStyle = FlatStyle.Flat;
-            OkButton.BackColor = Utils.CyanBlue;
-            OkButton.ForeColor = Color.White;
-            OkButton.FlatAppearance.MouseOverBackColor = Utils.Cyan;
-            OkButton.FlatAppearance.MouseDownBackColor = Utils.Blue;
-            OkButton.FlatAppearance.BorderColor = Utils.CyanBlue;
-            OkButton.FlatAppearance.BorderSize = 0;
-            OkButton.Size = new Size(75, 23);
             OkButton.Click += (s, e) => Close();
             ButtonsPanel.Dock = DockStyle.Bottom;
             ButtonsPanel.FlowDirection = FlowDirection.RightToLeft;
