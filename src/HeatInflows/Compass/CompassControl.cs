@@ -11,7 +11,6 @@ namespace TalbeTra.Modules.HeatInflows.Compass
     /// </summary>
     public class CompassControl : Control
     {
-        private static readonly string[] Labels = { "С", "СВ", "В", "ЮВ", "Ю", "ЮЗ", "З", "СЗ" };
         private float m_rotationAngle;
 
         public event EventHandler RotationAngleChanged;
@@ -74,15 +73,12 @@ namespace TalbeTra.Modules.HeatInflows.Compass
             g.TranslateTransform(Width / 2f, Height / 2f);
             using (var pen = new Pen(Utils.CyanBlue, 2))
                 g.DrawEllipse(pen, -radius, -radius, 2 * radius, 2 * radius);
-            using (var font = new Font("Segoe UI", 9F))
-                for (int i = 0; i < Labels.Length; i++)
-                {
-                    var angle = i * 45 * Math.PI / 180;
-                    var size = g.MeasureString(Labels[i], font);
-                    float x = (float)(Math.Sin(angle) * (radius + 14)), y = (float)(-Math.Cos(angle) * (radius + 14));
-                    g.DrawString(Labels[i], font, Brushes.Black, x - size.Width / 2, y - size.Height / 2);
-                    g.DrawLine(Pens.Gray, x * radius / (radius + 14), y * radius / (radius + 14), x * (radius - 10) / (radius + 14), y * (radius - 10) / (radius + 14));
-                }
+            // A tick for each of the eight directions, whose buttons stand around the control.
+            for (int i = 0; i < 8; i++)
+            {
+                float x = (float)Math.Sin(i * Math.PI / 4), y = (float)-Math.Cos(i * Math.PI / 4);
+                g.DrawLine(Pens.Gray, x * radius, y * radius, x * (radius - 10), y * (radius - 10));
+            }
             g.RotateTransform(RotationAngle);
             using (var north = new SolidBrush(System.Drawing.Color.FromArgb(200, 40, 40)))
             using (var south = new SolidBrush(Utils.Blue))
