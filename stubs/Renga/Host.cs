@@ -36,8 +36,6 @@ namespace Renga.StandIn
                 source.RaiseProjectCreated();
         }
 
-        public static void CloseProject() => Project = null;
-
         internal static void RaiseModelChanged() => ModelChanged?.Invoke();
     }
 

@@ -112,7 +112,6 @@ namespace Renga.StandIn
         public IParameterDefinition Definition => m_definition;
         public bool HasValue => m_value != null;
         public ParameterValueType ValueType => m_definition.ValueType;
-        public object Value => m_value;
 
         public bool GetBoolValue() => Convert.ToBoolean(m_value ?? false);
         public void SetBoolValue(bool value) => m_value = value;
