@@ -69,10 +69,11 @@ namespace TalbeTra.Tests
                 {
                     var comboBoxes = Run.Controls<ComboBox>(form).ToList();
                     Assert.Equal(7, comboBoxes.Count);
-                    Assert.Equal(new[] { "(нет)", "По умолчанию", "AE. Вентиляция отсутствует" },
-                        comboBoxes[0].Items.Cast<Modules.ParameterReplacer.ReplacementEntry>().Take(3).Select(e => e.Name));
+                    string[] First(int combo) => comboBoxes[combo].Items.Cast<Modules.ParameterReplacer.ReplacementEntry>().Take(2).Select(e => e.Name).ToArray();
+                    Assert.All(Enumerable.Range(0, 6), combo => Assert.Equal(new[] { "По умолчанию", "AE. Вентиляция отсутствует" }, First(combo)));
+                    Assert.Equal(new[] { "(нет)", "По умолчанию" }, First(6));
                     Assert.Equal("(нет)", comboBoxes[6].Text);
-                    Replace((3, "Площадь по БТИ"), (6, "Корпус"))(form);
+                    Replace((3, "Площадь по БТИ"), (4, "Высота по проекту"), (6, "Корпус"))(form);
                 });
                 Run.Click("Замена параметров экспорта", form =>
                 {
@@ -83,10 +84,11 @@ namespace TalbeTra.Tests
                 var table = ExportRooms();
                 Assert.Equal(new[] { "А", "Б" }, table.Select(r => (string)r["block"]));
                 Assert.Equal(new[] { 20.5, 0 }, table.Select(r => (double)r["square"]));
+                Assert.Equal(new[] { 2.65, 0 }, table.Select(r => (double)r["height"]));
             }
             finally
             {
-                Run.Click("Замена параметров экспорта", Replace((3, "По умолчанию"), (6, "(нет)")));
+                Run.Click("Замена параметров экспорта", Replace((3, "По умолчанию"), (4, "По умолчанию"), (6, "(нет)")));
             }
         }
 

@@ -113,7 +113,7 @@ namespace TalbeTra.Modules.AirExchange
             if (roomHeightEntry.Type == EntryType.Defeault)
             {
                 // Divided by 1000 to give metres, e.g. 3000 becomes 3.0. A property-based height
-                // is not divided, and length properties are read in millimetres.
+                // is taken as it is, a length property in metres.
                 return roomParameters.Get(Parameters.RoomHeight).GetDoubleValue() / 1000.0;
             }
 
@@ -180,7 +180,7 @@ namespace TalbeTra.Modules.AirExchange
         }
 
         /// <summary>
-        /// Each typed value is read in a fixed unit: degrees, m², mm, kg or m³. Other types are
+        /// Each typed value is read in a fixed unit: degrees, m², m, kg or m³. Other types are
         /// read as plain doubles.
         /// </summary>
         private double GetProprtyEntryValue(ReplacementEntry entry, IPropertyContainer roomProperties)
@@ -196,7 +196,7 @@ namespace TalbeTra.Modules.AirExchange
                 case PropertyType.PropertyType_Integer:
                     return roomProperties.Get(entry.Guid).GetIntegerValue();
                 case PropertyType.PropertyType_Length:
-                    return roomProperties.Get(entry.Guid).GetLengthValue(LengthUnit.LengthUnit_Millimeters);
+                    return roomProperties.Get(entry.Guid).GetLengthValue(LengthUnit.LengthUnit_Meters);
                 case PropertyType.PropertyType_Mass:
                     return roomProperties.Get(entry.Guid).GetMassValue(MassUnit.MassUnit_Kilograms);
                 case PropertyType.PropertyType_Volume:

@@ -49,12 +49,14 @@ namespace TalbeTra.Modules.ParameterReplacer
         /// </summary>
         public void InitWithReplacements(List<ReplacementEntry> entries, RoomReplaceParameters current)
         {
-            Fill(m_level, entries, current.LevelEntry);
-            Fill(m_number, entries, current.NumberEntry);
-            Fill(m_name, entries, current.NameEntry);
-            Fill(m_square, WithDefault(entries, ReplacementEntry.DefaultAreaEntry), current.SquareEntry);
-            Fill(m_height, entries, current.HeightEntry);
-            Fill(m_volume, WithDefault(entries, ReplacementEntry.DefaultVolumeEntry), current.VolumeEntry);
+            // Only the block number can be left out of the export; the other fields need a source.
+            var sources = entries.Where(entry => !entry.Equals(ReplacementEntry.NoneEntry)).ToList();
+            Fill(m_level, sources, current.LevelEntry);
+            Fill(m_number, sources, current.NumberEntry);
+            Fill(m_name, sources, current.NameEntry);
+            Fill(m_square, WithDefault(sources, ReplacementEntry.DefaultAreaEntry), current.SquareEntry);
+            Fill(m_height, sources, current.HeightEntry);
+            Fill(m_volume, WithDefault(sources, ReplacementEntry.DefaultVolumeEntry), current.VolumeEntry);
             Fill(m_blockNumber, entries, current.BlockNumberEntry);
         }
 
