@@ -60,6 +60,15 @@ namespace TalbeTra.Tests
         public void NoSystemChosenGivesTheWarning()
         {
             Run.Open("fittings.json");
+            var styles = Host.Project.DuctFittingStyles.Count;
+            // OK pressed at once: the grid's own first selections choose nothing, in the model or the list.
+            Assert.Equal(new[] { "Обновление фасонных изделий НЕ выполнено: В текущем выборе нет объектов вентиляционной системы" },
+                Run.Click(Update, form =>
+                {
+                    Assert.Empty(Run.Selected());
+                    ((Button)form.AcceptButton).PerformClick();
+                }));
+            Assert.Equal(styles, Host.Project.DuctFittingStyles.Count);
             Assert.Equal(new[] { "Обновление фасонных изделий НЕ выполнено: В текущем выборе нет объектов вентиляционной системы" },
                 Run.Click(Update, Run.ChooseSystems()));
         }

@@ -13,15 +13,16 @@ namespace TalbeTra.Tests
         {
             Run.Open("sample.json");
             Run.Select(10, 20, 30);
-            Run.Click("«Уникальный идентификатор» выделенного объекта", form =>
+            Assert.Empty(Run.Click("«Уникальный идентификатор» выделенного объекта", form =>
             {
                 Assert.Contains(Run.Controls<Label>(form), l => l.Text == "Количество выделенных объектов: 3");
                 var grid = Run.Controls<DataGridView>(form).Single();
                 Assert.Equal(new[] { "2", "Окно 1 (север)", Run.Object(20).UniqueIdS, "20" }, grid.Rows[1].Cells.Cast<DataGridViewCell>().Select(c => c.Value));
+                Assert.True(grid.Columns[2].Width >= grid.Rows[1].Cells[2].PreferredSize.Width);
                 grid.Rows[1].Selected = true;
                 Assert.Equal(new[] { 20 }, Run.Selected());
                 form.Close();
-            });
+            }));
         }
 
         [Fact]

@@ -70,6 +70,15 @@ namespace TalbeTra.Tests
             });
             Assert.Empty(messages);
             Assert.Equal("С В Ю З СВ Ю", Orientations(20, 21, 22, 23, 24, 25));
+            Run.Click(Orientation, form =>
+            {
+                // The drop-down opened and left without a choice keeps the window's direction.
+                var grid = Run.Controls<DataGridView>(form).Single();
+                grid.CurrentCell = grid.Rows[0].Cells[3];
+                grid.BeginEdit(false);
+                ((Button)form.AcceptButton).PerformClick();
+            });
+            Assert.Equal("СВ", Orientations(24));
 
             SetNorth("90");
             Run.Select(21, 4);

@@ -134,8 +134,9 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
         protected RichTextBox richTextBox1;
         private Button button1;
         /// <summary>
-        /// The first SelectionChanged is skipped. This keeps the grid's automatic initial selection
-        /// from replacing the model selection or the chosen rows.
+        /// SelectionChanged is skipped until the form is shown. This keeps the grid's automatic
+        /// initial selection (raised once, or twice under Mono) from replacing the model selection
+        /// or the chosen rows.
         /// </summary>
         private bool m_firstOpen = true;
         /// <summary>
@@ -160,6 +161,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
             button1.FlatAppearance.BorderSize = 0;
 
             InitDataGridView(objectsOnConnectedRoutesAndConnectedRoutes, systemDescriptions);
+            Shown += (s, e) => m_firstOpen = false;
         }
 
         /// <summary>
@@ -195,7 +197,6 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
             {
                 if (m_firstOpen)
                 {
-                    m_firstOpen = false;
                     return;
                 }
 

@@ -12,6 +12,7 @@ namespace TalbeTra.Modules.GUIDInterraction
             : base("«Уникальный идентификатор» выделенного объекта", header,
                   new[] { "№", "Имя", "Уникальный идентификатор", "Идентификатор" }, 3, selection)
         {
+            Grid.Columns[2].AutoSizeMode = System.Windows.Forms.DataGridViewAutoSizeColumnMode.AllCells;
             foreach (var row in rows)
                 Grid.Rows.Add(row);
         }

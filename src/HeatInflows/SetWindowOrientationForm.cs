@@ -7,7 +7,7 @@ namespace TalbeTra.Modules.HeatInflows
 {
     /// <summary>
     /// The windows whose lines face different directions, each with a choice of direction. OK
-    /// writes the chosen directions; Cancel writes nothing.
+    /// writes the chosen directions, a row left without one keeps its window's; Cancel writes nothing.
     /// </summary>
     public class SetWindowOrientationForm : ObjectsTableForm
     {
@@ -39,7 +39,7 @@ namespace TalbeTra.Modules.HeatInflows
                 var operation = m_app.Project.CreateOperation();
                 operation.Start();
                 foreach (DataGridViewRow row in Grid.Rows)
-                    if (row.Cells[3].Value is string orientation)
+                    if (row.Cells[3].Value is string orientation && orientation != "")
                         ObjectsOrientationSetter.SetOrientation(objects.GetById(RowObjectId(row)), orientation);
                 operation.Apply();
             }
