@@ -44,7 +44,7 @@ namespace TalbeTra.Tests
         }
 
         [Fact]
-        public void TheRouteIsSelectedInPathOrderThroughATeeAndThroughAJoint()
+        public void TheRouteIsSelectedInPathOrderThroughATeeAJointAndABranchOffAnObjectOnTheRoute()
         {
             Run.Open("sample.json");
             Assert.Equal(new[] { 30, 60, 50, 65, 42 }, Route(30, 42));
@@ -53,6 +53,8 @@ namespace TalbeTra.Tests
             Run.Open("networks.json");
             Assert.Equal(new[] { 200, 220, 222, 212 }, Route(200, 212));
             Assert.Equal(new[] { 212, 222, 221, 211 }, Route(212, 211));
+            // П4's branch starts at a chamber placed on its main route; its fan also feeds a heating pipe.
+            Assert.Equal(new[] { 400, 420, 401, 422, 403 }, Route(400, 403));
         }
 
         private static JArray ExportRoute(int start, int end)

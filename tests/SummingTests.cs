@@ -20,7 +20,7 @@ namespace TalbeTra.Tests
             var messages = Run.Click(Sum, form =>
             {
                 var grid = Run.Controls<DataGridView>(form).Single();
-                Assert.Equal(new[] { "П2", "В1", "П3" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value));
+                Assert.Equal(new[] { "П2", "В1", "П3", "П4" }, grid.Rows.Cast<DataGridViewRow>().Select(r => (string)r.Cells[1].Value));
                 Assert.Equal(System.Drawing.Color.FromArgb(255, 0, 0), grid.Rows[1].Cells[2].Style.BackColor);
                 Run.ChooseSystems(0)(form);
             });
@@ -30,6 +30,10 @@ namespace TalbeTra.Tests
             Assert.Equal(500 / 3600.0 / (Math.PI / 4 * 0.25 * 0.25), Run.Property(220, Properties.Speed.Guid).GetDoubleValue(), 9);
             Assert.Equal(100 / 3600.0 / (0.4 * 0.2), Run.Property(222, Properties.Speed.Guid).GetDoubleValue(), 9);
             Assert.False(HasAirflow(270));
+
+            // П4 branches off a chamber on its main route, and its fan also feeds a heating pipe.
+            Assert.Equal(new[] { "Суммирование расходов выполнено успешно" }, Run.Click(Sum, Run.ChooseSystems(3)));
+            Assert.Equal(new double[] { 500, 300, 200 }, new[] { 420, 421, 422 }.Select(Airflow));
         }
 
         [Fact]

@@ -106,14 +106,10 @@ namespace TalbeTra.Modules.Algorithms
             {
                 int current = queue.Dequeue();
 
-                // Every node reached must be a route present in the collection. An id that is a
-                // key nowhere in the adjacency list makes the indexer below throw.
+                // Every node reached is a key of the adjacency list, so a duct route.
                 IRouteParams currentRouteParams = currentModelObjects.GetById(current) as IRouteParams;
                 CollectObjectOnRouteIds(currentRouteParams, ref bfsIds);
 
-                // Neighbour ids come from GetConnectedRouteIds and can include end objects that
-                // are not routes, or routes of non-duct systems. Such ids are not keys in the
-                // adjacency list.
                 foreach (int neighbor in adjacencyList[current])
                 {
                     if (!visited.Contains(neighbor))
@@ -153,6 +149,10 @@ namespace TalbeTra.Modules.Algorithms
                 if (Utils.DuctSystemCategories.ContainsKey(systemStyle.SystemCategory))
                     result.Add(id, GetConnectedRouteIds(route, ref currentModelObjects));
             }
+            // Neighbours that are not keys (end objects that are not routes, routes of other
+            // systems or outside the given ones) are dropped, so every neighbour is a key.
+            foreach (HashSet<int> connectedRouteIds in result.Values)
+                connectedRouteIds.IntersectWith(result.Keys);
             return result;
         }
 
@@ -273,6 +273,16 @@ namespace TalbeTra.Modules.Algorithms
 
             if (route2.TargetModelObjectId == firstId)
                 return Utils.PointOn(route2, route2.GetContour().MaxParameter);
+
+            // Otherwise one route may start or end at an object placed on the other route, as a
+            // branch from a port of equipment on the route does.
+            for (int i = 0; i < route1.GetObjectOnRouteCount(); ++i)
+                if (route1.GetObjectOnRoutePlacement(i).Id == route2.SourceModelObjectId || route1.GetObjectOnRoutePlacement(i).Id == route2.TargetModelObjectId)
+                    return Utils.PointOn(route1, route1.GetObjectOnRoutePlacement(i).parameter);
+
+            for (int i = 0; i < route2.GetObjectOnRouteCount(); ++i)
+                if (route2.GetObjectOnRoutePlacement(i).Id == route1.SourceModelObjectId || route2.GetObjectOnRoutePlacement(i).Id == route1.TargetModelObjectId)
+                    return Utils.PointOn(route2, route2.GetObjectOnRoutePlacement(i).parameter);
 
             // A default point is returned when no shared end is found. Callers then use the origin
             // as the junction.

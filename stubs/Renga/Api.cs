@@ -131,6 +131,8 @@ namespace Renga
     public enum SystemCategory
     {
         DuctSupplyAir, DuctExhaustAir, DuctSupplySmoke, DuctExhaustSmoke, DuctDustExtraction, DuctOther,
+        /// <summary>A pipe system: its routes may connect to duct equipment, and the plug-in leaves them out.</summary>
+        PipeHeating,
     }
 
     public interface IModel

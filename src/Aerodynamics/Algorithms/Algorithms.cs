@@ -119,8 +119,7 @@ namespace TalbeTra.Modules.Aerodynamics.Algorithms
                 var route = currentModelObjects.GetById(currentRouteId) as IRouteParams;
                 CollectObjectOnRouteIds(route, ref connectedRoutesIds);
 
-                // Every id reached here must be a key of the adjacency list; a neighbour id that
-                // is not a route in the model would throw on lookup.
+                // Every id reached here is a key of the adjacency list, so a route.
                 foreach (var adjacentRouteId in adjacencyList[currentRouteId])
                 {
                     if (!visited.Contains(adjacentRouteId))
@@ -146,6 +145,9 @@ namespace TalbeTra.Modules.Aerodynamics.Algorithms
                 var route = currentModelObjects.GetById(routeId) as IRouteParams;
                 adjacencyList.Add(routeId, GetConnectedRouteIds(route, ref currentModelObjects));
             }
+            // An end object that is not a route is no neighbour.
+            foreach (var connectedRouteIds in adjacencyList.Values)
+                connectedRouteIds.IntersectWith(adjacencyList.Keys);
             return adjacencyList;
         }
         /// <summary>
@@ -272,7 +274,8 @@ namespace TalbeTra.Modules.Aerodynamics.Algorithms
             var route2Id = (route2 as IModelObject).Id;
 
             // Otherwise one route may end directly on the other route; the point is the end of
-            // whichever route references the other. With no match an empty Point3D is returned.
+            // whichever route references the other. Failing that, one route may start or end at
+            // an object placed on the other. With no match an empty Point3D is returned.
             if (route1.SourceModelObjectId == route2Id)
                 return Utils.PointOn(route1, route1.GetContour().MinParameter);
 
@@ -284,6 +287,14 @@ namespace TalbeTra.Modules.Aerodynamics.Algorithms
 
             if (route2.TargetModelObjectId == route1Id)
                 return Utils.PointOn(route2, route2.GetContour().MaxParameter);
+
+            for (int index = 0; index < route1.GetObjectOnRouteCount(); index++)
+                if (route1.GetObjectOnRoutePlacement(index).Id == route2.SourceModelObjectId || route1.GetObjectOnRoutePlacement(index).Id == route2.TargetModelObjectId)
+                    return Utils.PointOn(route1, route1.GetObjectOnRoutePlacement(index).parameter);
+
+            for (int index = 0; index < route2.GetObjectOnRouteCount(); index++)
+                if (route2.GetObjectOnRoutePlacement(index).Id == route1.SourceModelObjectId || route2.GetObjectOnRoutePlacement(index).Id == route1.TargetModelObjectId)
+                    return Utils.PointOn(route2, route2.GetObjectOnRoutePlacement(index).parameter);
 
             return new Point3D();
         }
