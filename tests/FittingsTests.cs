@@ -57,6 +57,18 @@ namespace TalbeTra.Tests
         }
 
         [Fact]
+        public void FittingsWithAnOpenPortAreListedForAManualUpdate()
+        {
+            Run.Open("fittings.json");
+            Assert.Empty(Run.Click(Update, Run.ChooseSystems(2)));
+
+            var grid = Run.Controls<DataGridView>(Application.OpenForms.OfType<ManualUpdateForm>().Single()).Single();
+            Assert.Equal(new[] { "Крестовина П3", "Отвод П3", "Тройник П3" },
+                grid.Rows.Cast<DataGridViewRow>().Where(r => (string)r.Cells[1].Value == "Не удалось обновить элемент").Select(r => (string)r.Cells[0].Value).OrderBy(n => n));
+            Assert.Equal(1, FittingStyle(521).Id);
+        }
+
+        [Fact]
         public void NoSystemChosenGivesTheWarning()
         {
             Run.Open("fittings.json");

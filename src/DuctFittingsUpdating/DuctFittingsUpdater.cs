@@ -71,7 +71,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
         private (IModelObject[], IModelObject[]) GetDuctsFromSameAndOtherRoute(IModelObject[] ducts)
         {
             if (ducts.Length != 3 && ducts.Length != 4)
-                throw new Exception($"Размер {ducts} должен быть равен 3 или 4");
+                throw new Exception($"Размер {ducts.Length} должен быть равен 3 или 4");
 
             if (ducts.Length == 3)
             {
@@ -152,14 +152,15 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
                 case Utils.DuctFittingCategory.Elbow:
                     // Elbows accept ducts of different sizes as long as all are round or all are
                     // rectangular; both ports take the larger size and the mismatch is reported.
+                    // An elbow with a port left open is not updated.
+                    if (surroundingDuctsStyleParams.Count != 2)
+                        goto default;
                     if (
                         surroundingDuctsStyleParams.All(p => p.Get(Parameters.NominalDuctDiameter).HasValue)
                         ||
                         surroundingDuctsStyleParams.All(p =>
                             p.Get(Parameters.DuctHeight).HasValue && p.Get(Parameters.DuctWidth).HasValue))
                     {
-                        // An elbow is assumed to have exactly two neighbouring ducts; fewer makes
-                        // the index access throw.
                         IDimension fPort = IDimension.Create(surroundingDuctsStyleParams[0]);
                         IDimension lPort = IDimension.Create(surroundingDuctsStyleParams[1]);
                         // For rectangular ports next to a vertical duct, height and width are
@@ -211,7 +212,10 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
                     return false;
                 case Utils.DuctFittingCategory.Cross:
                     // The two ducts on the main route become the through ports, while the two on
-                    // the other route become the branch ports in the order returned.
+                    // the other route become the branch ports in the order returned. A cross with
+                    // a port left open is not updated.
+                    if (surroundingDucts.Count != 4)
+                        goto default;
                     var surroundingDuctsObjects = surroundingDucts.Select(p => p.GetId())
                         .Select(id => currentModelObjects.GetById(id)).ToArray();
                     var (routeDucts, nRouteDucts) = GetDuctsFromSameAndOtherRoute(surroundingDuctsObjects);
@@ -258,6 +262,9 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
                     errorMessage = "Обновите элемент вручную";
                     return false;
                 case Utils.DuctFittingCategory.Tee:
+                    // A tee with a port left open is not updated.
+                    if (surroundingDucts.Count != 3)
+                        goto default;
                     var surroundingDuctsObjectsTee = surroundingDucts.Select(p => p.GetId())
                         .Select(id => currentModelObjects.GetById(id)).ToArray();
                     var (routeDucts1, nRouteDucts1) = GetDuctsFromSameAndOtherRoute(surroundingDuctsObjectsTee);

@@ -101,7 +101,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.Dimension
         public double Height, Width;
 
         public double Sqaure => Height * Width;
-        public double HydraulicDiameter => Sqaure / (Height + Width);
+        public double HydraulicDiameter => 2 * Sqaure / (Height + Width);
         public RectDimension(double height, double width)
         {
             Shape = DuctProfile.DuctProfile_Rectangular;
