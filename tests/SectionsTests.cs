@@ -116,6 +116,7 @@ namespace TalbeTra.Tests
             Assert.Equal(200, Diameter(null));
             Assert.Equal(200, Diameter(new CircleDimension(200)));
             Assert.Equal(250, Diameter(new CircleDimension(315)));
+            Assert.Equal(250, Diameter(new CircleDimension(160)));
             Assert.Equal(160, ((CircleDimension)new CircleSectionSelector(new Renga.Application(), 6, 4, 160).Select(duct, null).Item1).Diameter);
         }
 
@@ -133,7 +134,16 @@ namespace TalbeTra.Tests
             Assert.Equal((100.0, 500.0), Size(100, 2000));
             Assert.Equal((250.0, 200.0), Size(2000, 200));
             Assert.Equal((100.0, 200.0), Size(100, 200));
+            Assert.Equal((100.0, 250.0), Size(100, 250));
             Assert.Equal((200.0, 250.0), Size(2000, 2000, new RectDimension(200, 400)));
+
+            // An off-grid section chosen again for another airflow gets that airflow's speed.
+            var selector = new RectSectionSelector(new Renga.Application(), 6, 14 / 3.0, 100, 2000);
+            selector.Select(duct, null);
+            Run.Property(60, Properties.Consumption.Guid).SetDoubleValue(850);
+            var (section, speed) = selector.Select(duct, null);
+            Assert.Equal(500, ((RectDimension)section).Width);
+            Assert.Equal(850 / 3600.0 / 0.05, speed, 9);
         }
 
         [Fact]

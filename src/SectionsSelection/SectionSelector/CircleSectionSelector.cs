@@ -88,8 +88,9 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                 }
                 double nearestLessToAverageSpeedDiameter = FindNearestLessDiameterToSpeed(DiameterBySpeedTable, m_averageSpeed);
                 // Otherwise the smallest of the previous diameter, the maximum diameter and the
-                // average-speed fit is taken, so the section never grows past the previous duct.
-                double diameter = (new double[] { prevDuctCircleDimension.Diameter, m_maxDiameter, nearestLessToAverageSpeedDiameter}).Min();
+                // average-speed fit is taken, so the section never grows past the previous duct,
+                // unless the previous one is too small for this flow's maximum speed.
+                double diameter = (new double[] { prevDuctSpeed <= m_maxSpeed ? prevDuctCircleDimension.Diameter : m_maxDiameter, m_maxDiameter, nearestLessToAverageSpeedDiameter}).Min();
                 var (dim, sp) = GetTableEntry(DiameterBySpeedTable, diameter);
                 return (dim, sp);
             }

@@ -31,7 +31,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
 
         /// <summary>
         /// Sizes outside the generated grid that were built from the limits; this list is kept
-        /// across Select calls, so each entry keeps the speed for the flow it was first added with.
+        /// across Select calls, and each call sets its speeds for that call's flow.
         /// </summary>
         private List<(RectDimension, double)> m_customDimensionBySpeedTable = new List<(RectDimension, double)>();
 
@@ -133,6 +133,9 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
         {
             double ductConsumption = Utils.GetDuctConsumption(currentDuct);
             var dimensionBySpeedTable = GetDimensionBySpeedTable(ductConsumption);
+            // Custom sizes take this duct's flow, as the generated grid does.
+            m_customDimensionBySpeedTable = m_customDimensionBySpeedTable
+                .Select(x => (x.Item1, Utils.CaclculateDuctSpeed(ductConsumption, Utils.CalculateRectDuctSquare(x.Item1.Height, x.Item1.Width)))).ToList();
 
             if (prevDuctDimension != null && prevDuctDimension is RectDimension prevDuctRectDimension)
             {
@@ -163,8 +166,11 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                 }
 
                 // Of the previous, the maximum and the candidate section, the one with the
-                // smallest hydraulic diameter is used.
+                // smallest hydraulic diameter is used, added as a custom size when it is off the
+                // grid.
                 RectDimension dimension = (new RectDimension[] { prevDuctRectDimension, m_maxDimension, targetDimension }).OrderBy(d => d.HydraulicDiameter).First(); 
+                if (!TableContainsDimension(dimensionBySpeedTable, dimension))
+                    AddEntryToCustomDimensionsTable(dimension, ductConsumption);
                 var (resDimension, resSpeed) = GetTableEntry(dimensionBySpeedTable, dimension);
 
                 return (resDimension, resSpeed);
@@ -184,7 +190,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                     var (dimension, speed) = GetTableEntry(dimensionBySpeedTable, m_maxDimension);
                     return (dimension, speed);
                 }
-                else if (nearestLessToMaxSpeedDimension.Height > m_maxDimension.Height && nearestLessToMaxSpeedDimension.Width < m_maxDimension.Width)
+                else if (nearestLessToMaxSpeedDimension.Height > m_maxDimension.Height && nearestLessToMaxSpeedDimension.Width <= m_maxDimension.Width)
                 {
                     double height = m_maxDimension.Height;
                     var unknownDimension = CalculateUnknownSize(ductConsumption, height);
@@ -197,7 +203,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                     var (dimension, speed) = GetTableEntry(dimensionBySpeedTable, dim);
                     return (dimension, speed);
                 }
-                else if (nearestLessToMaxSpeedDimension.Width > m_maxDimension.Width && nearestLessToMaxSpeedDimension.Height < m_maxDimension.Height)
+                else if (nearestLessToMaxSpeedDimension.Width > m_maxDimension.Width && nearestLessToMaxSpeedDimension.Height <= m_maxDimension.Height)
                 {
                     double width = m_maxDimension.Width;
                     var unknownDimension = CalculateUnknownSize(ductConsumption, width);
