@@ -45,6 +45,10 @@ namespace TalbeTra.Tests
             text.Text = $"{Run.Object(10).UniqueIdS}\nне-идентификатор";
             Assert.Single(Run.Answer(find.PerformClick));
             Assert.Equal(new[] { 20, 42 }, Run.Selected());
+
+            // Copy with nothing selected in the text copies nothing.
+            text.Select(0, 0);
+            text.ContextMenuStrip.Items[0].PerformClick();
             form.Close();
         }
     }

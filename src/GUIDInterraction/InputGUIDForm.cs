@@ -51,6 +51,9 @@ namespace TalbeTra.Modules.GUIDInterraction
 
         private void Copy(object sender, EventArgs e)
         {
+            // The clipboard takes no empty text, so copying is skipped when nothing is selected.
+            if (richTextBox1.SelectionLength == 0)
+                return;
             try
             {
                 Clipboard.SetText(richTextBox1.SelectedText);
