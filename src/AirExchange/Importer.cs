@@ -133,33 +133,41 @@ namespace TalbeTra.Modules.AirExchange
                     // One operation per room, so each room's changes are applied as a unit and
                     // earlier rooms stay changed if a later one fails.
                     var op = m_app.Project.StartOperation();
+                    try
+                    {
+                        properties.Get(Properties.Block.Guid).SetStringValue(param.Block);
 
-                    properties.Get(Properties.Block.Guid).SetStringValue(param.Block);
+                        // A null number is written as 0, overwriting any existing value, not left
+                        // unchanged.
+                        properties.Get(Properties.Volume.Guid).SetDoubleValue(param.Volume.GetValueOrDefault());
 
-                    // A null number is written as 0, overwriting any existing value, not left
-                    // unchanged.
-                    properties.Get(Properties.Volume.Guid).SetDoubleValue(param.Volume.GetValueOrDefault());
+                        properties.Get(Properties.PeopleCount.Guid).SetIntegerValue(param.PeopleCount.GetValueOrDefault());
 
-                    properties.Get(Properties.PeopleCount.Guid).SetIntegerValue(param.PeopleCount.GetValueOrDefault());
+                        properties.Get(Properties.MultiplicityInflow.Guid).SetDoubleValue(param.MultiplicityInflow.GetValueOrDefault());
+                        properties.Get(Properties.MultiplicityExhaust.Guid).SetDoubleValue(param.MultiplicityExhaust.GetValueOrDefault());
 
-                    properties.Get(Properties.MultiplicityInflow.Guid).SetDoubleValue(param.MultiplicityInflow.GetValueOrDefault());
-                    properties.Get(Properties.MultiplicityExhaust.Guid).SetDoubleValue(param.MultiplicityExhaust.GetValueOrDefault());
+                        properties.Get(Properties.FlowInflow.Guid).SetDoubleValue(param.FlowInflow.GetValueOrDefault());
+                        properties.Get(Properties.FlowExhaust.Guid).SetDoubleValue(param.FlowExhaust.GetValueOrDefault());
 
-                    properties.Get(Properties.FlowInflow.Guid).SetDoubleValue(param.FlowInflow.GetValueOrDefault());
-                    properties.Get(Properties.FlowExhaust.Guid).SetDoubleValue(param.FlowExhaust.GetValueOrDefault());
+                        properties.Get(Properties.FlowMoInflow.Guid).SetDoubleValue(param.FlowMoInflow.GetValueOrDefault());
+                        properties.Get(Properties.FlowMoExhaust.Guid).SetDoubleValue(param.FlowMoExhaust.GetValueOrDefault());
 
-                    properties.Get(Properties.FlowMoInflow.Guid).SetDoubleValue(param.FlowMoInflow.GetValueOrDefault());
-                    properties.Get(Properties.FlowMoExhaust.Guid).SetDoubleValue(param.FlowMoExhaust.GetValueOrDefault());
+                        properties.Get(Properties.SysInflow.Guid).SetStringValue(param.SysInflow);
+                        properties.Get(Properties.SysExhaust.Guid).SetStringValue(param.SysExhaust);
 
-                    properties.Get(Properties.SysInflow.Guid).SetStringValue(param.SysInflow);
-                    properties.Get(Properties.SysExhaust.Guid).SetStringValue(param.SysExhaust);
+                        properties.Get(Properties.SysMoInflow.Guid).SetStringValue(param.SysMoInflow);
+                        properties.Get(Properties.SysMoExhaust.Guid).SetStringValue(param.SysMoExhaust);
 
-                    properties.Get(Properties.SysMoInflow.Guid).SetStringValue(param.SysMoInflow);
-                    properties.Get(Properties.SysMoExhaust.Guid).SetStringValue(param.SysMoExhaust);
+                        properties.Get(Properties.Note.Guid).SetStringValue(param.Note);
 
-                    properties.Get(Properties.Note.Guid).SetStringValue(param.Note);
-
-                    op.Apply();
+                        op.Apply();
+                    }
+                    catch
+                    {
+                        // A room that fails part-way is left as it was.
+                        op.Rollback();
+                        throw;
+                    }
 
                     importedRoomIds.Add(room.Id);
                 }

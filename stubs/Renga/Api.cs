@@ -91,6 +91,7 @@ namespace Renga
     {
         void Start();
         void Apply();
+        void Rollback();
     }
 
     public interface IEntityCollection

@@ -47,11 +47,13 @@ namespace Renga.StandIn
         public IOperation CreateOperationWithUndo(int modelId) => new Operation();
     }
 
-    /// <summary>Changes are written at once; Apply tells the host window to refresh.</summary>
+    /// <summary>Changes are written at once; Apply tells the host window to refresh. The stand-in keeps
+    /// no undo history, so Rollback leaves the changes made so far and refreshes the window too.</summary>
     public class Operation : IOperation
     {
         public void Start() { }
         public void Apply() => Host.RaiseModelChanged();
+        public void Rollback() => Host.RaiseModelChanged();
     }
 
     public class Model : IModel, IModelObjectCollection
