@@ -75,6 +75,7 @@ namespace TalbeTra.Modules.GUIDInterraction
             SelectedGUIDsForm SelectedGUIDs = new SelectedGUIDsForm($"Количество выделенных объектов: {selectedIds.Length}", objectInfo, m_app.Selection);
             // Modal: the handler returns only after the dialog closes.
             SelectedGUIDs.ShowDialog();
+            SelectedGUIDs.Dispose();
         }
         
         private void FindByGUIDAction()

@@ -158,7 +158,7 @@ namespace TalbeTra
                 // cannot check it. The form is built even when objects are already selected,
                 // because the action always receives it and a SectionsSelectionForm supplies its
                 // ParametersForm.
-                var systemSelectionForm = (FormType)Activator.CreateInstance(typeof(FormType), connectedRoutes, systemDescriptions, app);
+                using var systemSelectionForm = (FormType)Activator.CreateInstance(typeof(FormType), connectedRoutes, systemDescriptions, app);
 
                 // Если объекты в проекте не выделены,
                 // то пользователь выбирает системы для расчета формой для выбора системы
@@ -263,7 +263,8 @@ namespace TalbeTra
                     originalBitmap.Save(ms, System.Drawing.Imaging.ImageFormat.Png);
 
                     // Конвертация Bitmap в Icon с сохранением размера
-                    using (Icon originalIcon = Icon.FromHandle(new Bitmap(originalBitmap).GetHicon()))
+                    using (Bitmap copiedBitmap = new Bitmap(originalBitmap))
+                    using (Icon originalIcon = Icon.FromHandle(copiedBitmap.GetHicon()))
                         return new Icon(originalIcon, originalIcon.Size);
                 }
             }
@@ -356,7 +357,7 @@ namespace TalbeTra
         public static void ShowMessageBox(string message, MessageBoxIcon icon)
         {
             // Modal: blocks until the user closes the box.
-            var messageBox = new CustomMessageBox.CustomMessageBox(message, icon);
+            using var messageBox = new CustomMessageBox.CustomMessageBox(message, icon);
             messageBox.ShowDialog();
         }
 

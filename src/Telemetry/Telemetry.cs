@@ -94,7 +94,9 @@ namespace TalbeTra.Modules.Telemetry
             try
             {
                 // Получаем SID пользователя
-                string sid = WindowsIdentity.GetCurrent().User.Value;
+                string sid;
+                using (WindowsIdentity identity = WindowsIdentity.GetCurrent())
+                    sid = identity.User.Value;
 
                 // Оставляем только цифры и берём последние 19 символов
                 string digitsOnly = new string(sid.Where(char.IsDigit).ToArray());
