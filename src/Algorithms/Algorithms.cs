@@ -37,7 +37,7 @@ namespace TalbeTra.Modules.Algorithms
 
             // The capacity is only a hint: one entry per joint plus up to two port-connected
             // routes per object on the route. The set grows if more are found.
-            HashSet<int> сonnectedRouteIds = new HashSet<int>(capacity: routeParams.GetJointCount() + routeParams.GetObjectOnRouteCount() * 2);
+            HashSet<int> connectedRouteIds = new HashSet<int>(capacity: routeParams.GetJointCount() + routeParams.GetObjectOnRouteCount() * 2);
 
             void collectPortConnectedRouteIds(IObjectWithPorts objectWithPorts)
             {
@@ -45,14 +45,14 @@ namespace TalbeTra.Modules.Algorithms
                 {
                     var p = objectWithPorts.GetByIndex(i);
                     if (p.HasConnectionWithRoute())
-                        сonnectedRouteIds.Add(p.ConnectedRouteId());
+                        connectedRouteIds.Add(p.ConnectedRouteId());
                 }
             }
 
             for (int i = 0; i < routeParams.GetJointCount(); ++i)
             {
                 int id = routeParams.GetJointParams(i).routeId;
-                сonnectedRouteIds.Add(id);
+                connectedRouteIds.Add(id);
             }
 
             IObjectWithPorts sourceModelObject = currentModelObjects.GetById(routeParams.SourceModelObjectId) as IObjectWithPorts;
@@ -62,7 +62,7 @@ namespace TalbeTra.Modules.Algorithms
             if (sourceModelObject is not null)
                 collectPortConnectedRouteIds(sourceModelObject);
             else
-                сonnectedRouteIds.Add(routeParams.SourceModelObjectId);
+                connectedRouteIds.Add(routeParams.SourceModelObjectId);
 
             for (int i = 0; i < routeParams.GetObjectOnRouteCount(); ++i)
             {
@@ -72,16 +72,16 @@ namespace TalbeTra.Modules.Algorithms
                 collectPortConnectedRouteIds(currentModelObjects.GetById(id) as IObjectWithPorts);
             }
 
-            IObjectWithPorts targerModelObject = currentModelObjects.GetById(routeParams.TargetModelObjectId) as IObjectWithPorts;
-            if (targerModelObject is not null)
-                collectPortConnectedRouteIds(targerModelObject);
+            IObjectWithPorts targetModelObject = currentModelObjects.GetById(routeParams.TargetModelObjectId) as IObjectWithPorts;
+            if (targetModelObject is not null)
+                collectPortConnectedRouteIds(targetModelObject);
             else
-                сonnectedRouteIds.Add(routeParams.TargetModelObjectId);
+                connectedRouteIds.Add(routeParams.TargetModelObjectId);
 
             // A port of an object on this route reports the route itself as connected, so its own
             // id is removed to keep self-loops out of the adjacency list.
-            сonnectedRouteIds.Remove((routeParams as IModelObject).Id);
-            return сonnectedRouteIds;
+            connectedRouteIds.Remove((routeParams as IModelObject).Id);
+            return connectedRouteIds;
         }
 
         /// <summary>
@@ -128,13 +128,13 @@ namespace TalbeTra.Modules.Algorithms
         /// <summary>
         /// Создает список смежности для воздуховодных сетей модели
         /// </summary>
-        /// <param name="concereteSystemRouteIds"> Конкретная воздуховодная сеть модели, для которой необходимо сформировать лист смежности. null - если для всей модели.</param>
+        /// <param name="concreteSystemRouteIds"> Конкретная воздуховодная сеть модели, для которой необходимо сформировать лист смежности. null - если для всей модели.</param>
         /// <returns>Словарь: id трассы (начало воздуховодной сети (source nodeId)) - список id трасс или воздуховодов, входящих в эту сеть</returns>
-        private Dictionary<int, HashSet<int>> FormDuctSystemRouteAdjacencyList(IModelObjectCollection currentModelObjects, HashSet<int> concereteSystemRouteIds = null)
+        private Dictionary<int, HashSet<int>> FormDuctSystemRouteAdjacencyList(IModelObjectCollection currentModelObjects, HashSet<int> concreteSystemRouteIds = null)
         {
             List<int> routeIds = Utils.GetAllObjectsOfType(currentModelObjects, EntityTypes.Route)
                 .Select(obj => obj.Id)
-                .Where(id => concereteSystemRouteIds?.Contains(id) ?? true)
+                .Where(id => concreteSystemRouteIds?.Contains(id) ?? true)
                 .ToList();
 
             Dictionary<int, HashSet<int>> result = new();
@@ -484,7 +484,7 @@ namespace TalbeTra.Modules.Algorithms
         }
 
         #region GetObjectsOnConnectedRoutesAndConnectedRoutes
-        public List<(HashSet<int> objets, HashSet<int> connectedRoutes)> GetObjectsOnConnectedRoutesAndConnectedRoutes()
+        public List<(HashSet<int> objects, HashSet<int> connectedRoutes)> GetObjectsOnConnectedRoutesAndConnectedRoutes()
         {
             List<(HashSet<int>, HashSet<int>)> result = new List<(HashSet<int>, HashSet<int>)>();
 
@@ -524,7 +524,7 @@ namespace TalbeTra.Modules.Algorithms
             {
                 List<RoutePoint> routePoints =
                     CollectRouteObjectPoints(route)
-                    .Where(pair => { bool a = currentModelObjects.GetById(pair.Item1).ObjectType == EntityTypes.Route; return !a; })
+                    .Where(pair => currentModelObjects.GetById(pair.Item1).ObjectType != EntityTypes.Route)
                     .Select(pair => new RoutePoint(pair.Item1, pair.Item2))
                     .ToList();
                 chimerasAdjacencyListForRoute.Add(id, routePoints);
@@ -575,9 +575,9 @@ namespace TalbeTra.Modules.Algorithms
                 for (int i = 0; i < routeObjectPoints.Count - 1; ++i)
                 {
                     RoutePoint leftObject = routeObjectPoints[i];
-                    RoutePoint rigthObject = routeObjectPoints[i + 1];
+                    RoutePoint rightObject = routeObjectPoints[i + 1];
                     /// Так как сейчас у химер нет идентификаторов, есть только точки в трассах, соответсвующие один-к-одному объектам и ближайшим точкам символизирующим границы трасс
-                    BidirectionallyAdjoinObjects(ref objectsFakeAdjacencyList, leftObject, rigthObject);
+                    BidirectionallyAdjoinObjects(ref objectsFakeAdjacencyList, leftObject, rightObject);
                 }
             }
 

@@ -29,7 +29,7 @@ namespace TalbeTra.Modules.Aerodynamics.Algorithms
         {
             // Capacity is only a size hint: one id per joint plus two per object on the route, as
             // with an inline object having an inlet and an outlet port.
-            var сonnectedRouteIds = new HashSet<int>(
+            var connectedRouteIds = new HashSet<int>(
                 routeParams.GetJointCount() + routeParams.GetObjectOnRouteCount() * 2
             );
             void collectPortConnectedRouteIds(IObjectWithPorts objectWithPorts)
@@ -38,7 +38,7 @@ namespace TalbeTra.Modules.Aerodynamics.Algorithms
                 {
                     var commonPort = objectWithPorts.GetByIndex(portIndex);
                     if (commonPort.HasConnectionWithRoute())
-                        сonnectedRouteIds.Add(commonPort.ConnectedRouteId());
+                        connectedRouteIds.Add(commonPort.ConnectedRouteId());
                 }
             }
             // jointsData
@@ -46,7 +46,7 @@ namespace TalbeTra.Modules.Aerodynamics.Algorithms
             {
                 var SMPlacementData = routeParams.GetJointParams(jointIndex);
                 var SMConnectedRouteId = SMPlacementData.routeId;
-                сonnectedRouteIds.Add(SMConnectedRouteId);
+                connectedRouteIds.Add(SMConnectedRouteId);
             }
             // route source and target
             var source = currentModelObjects.GetById(routeParams.SourceModelObjectId) as IObjectWithPorts;
@@ -55,7 +55,7 @@ namespace TalbeTra.Modules.Aerodynamics.Algorithms
             if (source is not null)
                 collectPortConnectedRouteIds(source);
             else
-                сonnectedRouteIds.Add(routeParams.SourceModelObjectId);
+                connectedRouteIds.Add(routeParams.SourceModelObjectId);
             // either traps or pumps
             for (int objIndex = 0; objIndex < routeParams.GetObjectOnRouteCount(); objIndex++)
             {
@@ -69,12 +69,12 @@ namespace TalbeTra.Modules.Aerodynamics.Algorithms
             if (target is not null)
                 collectPortConnectedRouteIds(target);
             else
-                сonnectedRouteIds.Add(routeParams.TargetModelObjectId);
+                connectedRouteIds.Add(routeParams.TargetModelObjectId);
 
             // A route's own id can enter the set through a connected object's port, so it is
             // removed to keep the route from listing itself as a neighbour.
-            сonnectedRouteIds.Remove((routeParams as IModelObject).Id);
-            return сonnectedRouteIds;
+            connectedRouteIds.Remove((routeParams as IModelObject).Id);
+            return connectedRouteIds;
         }
 
         private void CollectObjectOnRouteIds(
