@@ -55,53 +55,53 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.DuctFittingStyle
             // The "as" cast yields null for any other params type, and the first Get below would
             // then throw, so callers must pass CrossDimensionParams.
             var crossDimensionParams = dimensionParams as CrossDimensionParams;
-            ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Port1ShapeParam.Item1)).SetStringValue(Port1Info.GetShapeStr());
-            ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Port2ShapeParam.Item1)).SetStringValue(Port2Info.GetShapeStr());
-            ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.BranchShapeParam.Item1)).SetStringValue(BranchInfo.GetShapeStr());
-            ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Branch2ShapeParam.Item1)).SetStringValue(Branch2Info.GetShapeStr());
+            newStyleParameterContainer.Get(crossDimensionParams.Port1ShapeParam.Item1).SetStringValue(Port1Info.GetShapeStr());
+            newStyleParameterContainer.Get(crossDimensionParams.Port2ShapeParam.Item1).SetStringValue(Port2Info.GetShapeStr());
+            newStyleParameterContainer.Get(crossDimensionParams.BranchShapeParam.Item1).SetStringValue(BranchInfo.GetShapeStr());
+            newStyleParameterContainer.Get(crossDimensionParams.Branch2ShapeParam.Item1).SetStringValue(Branch2Info.GetShapeStr());
             // Only the size parameters for the port's own shape are written; the other shape's
             // size parameters keep whatever the new style already held.
             if (Port1Info is CircleDimension circlePort1Value)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Port1DiameterParam.Item1)).SetDoubleValue(circlePort1Value.Diameter);
+                newStyleParameterContainer.Get(crossDimensionParams.Port1DiameterParam.Item1).SetDoubleValue(circlePort1Value.Diameter);
             }
             else if (Port1Info is RectDimension rectPort1Info)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Port1HeightParam.Item1)).SetDoubleValue(rectPort1Info.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Port1WidthParam.Item1)).SetDoubleValue(rectPort1Info.Width);
+                newStyleParameterContainer.Get(crossDimensionParams.Port1HeightParam.Item1).SetDoubleValue(rectPort1Info.Height);
+                newStyleParameterContainer.Get(crossDimensionParams.Port1WidthParam.Item1).SetDoubleValue(rectPort1Info.Width);
             }
 
             if (Port2Info is CircleDimension circlePort2Value)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Port2DiameterParam.Item1)).SetDoubleValue(circlePort2Value.Diameter);
+                newStyleParameterContainer.Get(crossDimensionParams.Port2DiameterParam.Item1).SetDoubleValue(circlePort2Value.Diameter);
             }
             else if (Port2Info is RectDimension rectPort2Info)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Port2HeightParam.Item1)).SetDoubleValue(rectPort2Info.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Port2WidthParam.Item1)).SetDoubleValue(rectPort2Info.Width);
+                newStyleParameterContainer.Get(crossDimensionParams.Port2HeightParam.Item1).SetDoubleValue(rectPort2Info.Height);
+                newStyleParameterContainer.Get(crossDimensionParams.Port2WidthParam.Item1).SetDoubleValue(rectPort2Info.Width);
             }
             if (BranchInfo is CircleDimension circleBranchValue)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.BranchDiameterParam.Item1)).SetDoubleValue(circleBranchValue.Diameter);
+                newStyleParameterContainer.Get(crossDimensionParams.BranchDiameterParam.Item1).SetDoubleValue(circleBranchValue.Diameter);
             }
             else if (BranchInfo is RectDimension rectBranchInfo)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.BranchHeightParam.Item1)).SetDoubleValue(rectBranchInfo.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.BranchWidthParam.Item1)).SetDoubleValue(rectBranchInfo.Width);
+                newStyleParameterContainer.Get(crossDimensionParams.BranchHeightParam.Item1).SetDoubleValue(rectBranchInfo.Height);
+                newStyleParameterContainer.Get(crossDimensionParams.BranchWidthParam.Item1).SetDoubleValue(rectBranchInfo.Width);
             }
             if (Branch2Info is CircleDimension circleBranch2Value)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Branch2DiameterParam.Item1)).SetDoubleValue(circleBranch2Value.Diameter);
+                newStyleParameterContainer.Get(crossDimensionParams.Branch2DiameterParam.Item1).SetDoubleValue(circleBranch2Value.Diameter);
             }
             else if (Branch2Info is RectDimension rectBranch2Info)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Branch2HeightParam.Item1)).SetDoubleValue(rectBranch2Info.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(crossDimensionParams.Branch2WidthParam.Item1)).SetDoubleValue(rectBranch2Info.Width);
+                newStyleParameterContainer.Get(crossDimensionParams.Branch2HeightParam.Item1).SetDoubleValue(rectBranch2Info.Height);
+                newStyleParameterContainer.Get(crossDimensionParams.Branch2WidthParam.Item1).SetDoubleValue(rectBranch2Info.Width);
             }
             // The name lists ports in the order main, second, branch, branch 2, each rendered by
             // its dimension's ToString.
             var entityName = $"АЕ. {categoryText} {Port1Info}-{Port2Info}-{BranchInfo}-{Branch2Info}";
-            ((Renga.IParameter)newStyleParameterContainer.Get(Renga.Parameters.EntityName)).SetStringValue(entityName);
+            newStyleParameterContainer.Get(Renga.Parameters.EntityName).SetStringValue(entityName);
             // This runs last because it skips dimension and built-in parameters, so it cannot
             // overwrite the sizes and name set above.
             CopyParamsFromOldToNewStyle(newStyleParameterContainer, dimensionParams, oldStyleEntityParams);

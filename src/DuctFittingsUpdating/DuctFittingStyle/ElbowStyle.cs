@@ -67,32 +67,32 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.DuctFittingStyle
             // Reducer and tee params reach this class through inheritance, but both override this
             // method, so here it serves plain elbows.
             var elbowDimensionParams = dimensionParams as ElbowDimensionParams;
-            ((Renga.IParameter)newStyleParameterContainer.Get(elbowDimensionParams.Port1ShapeParam.Item1)).SetStringValue(Port1Info.GetShapeStr());
-            ((Renga.IParameter)newStyleParameterContainer.Get(elbowDimensionParams.Port2ShapeParam.Item1)).SetStringValue(Port2Info.GetShapeStr());
+            newStyleParameterContainer.Get(elbowDimensionParams.Port1ShapeParam.Item1).SetStringValue(Port1Info.GetShapeStr());
+            newStyleParameterContainer.Get(elbowDimensionParams.Port2ShapeParam.Item1).SetStringValue(Port2Info.GetShapeStr());
             if (Port1Info is CircleDimension circlePort1Value)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(elbowDimensionParams.Port1DiameterParam.Item1)).SetDoubleValue(circlePort1Value.Diameter);
+                newStyleParameterContainer.Get(elbowDimensionParams.Port1DiameterParam.Item1).SetDoubleValue(circlePort1Value.Diameter);
             }
             else if (Port1Info is RectDimension rectPort1Info)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(elbowDimensionParams.Port1HeightParam.Item1)).SetDoubleValue(rectPort1Info.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(elbowDimensionParams.Port1WidthParam.Item1)).SetDoubleValue(rectPort1Info.Width);
+                newStyleParameterContainer.Get(elbowDimensionParams.Port1HeightParam.Item1).SetDoubleValue(rectPort1Info.Height);
+                newStyleParameterContainer.Get(elbowDimensionParams.Port1WidthParam.Item1).SetDoubleValue(rectPort1Info.Width);
             }
 
             if (Port2Info is CircleDimension circlePort2Value)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(elbowDimensionParams.Port2DiameterParam.Item1)).SetDoubleValue(circlePort2Value.Diameter);
+                newStyleParameterContainer.Get(elbowDimensionParams.Port2DiameterParam.Item1).SetDoubleValue(circlePort2Value.Diameter);
             }
             else if (Port2Info is RectDimension rectPort2Info)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(elbowDimensionParams.Port2HeightParam.Item1)).SetDoubleValue(rectPort2Info.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(elbowDimensionParams.Port2WidthParam.Item1)).SetDoubleValue(rectPort2Info.Width);
+                newStyleParameterContainer.Get(elbowDimensionParams.Port2HeightParam.Item1).SetDoubleValue(rectPort2Info.Height);
+                newStyleParameterContainer.Get(elbowDimensionParams.Port2WidthParam.Item1).SetDoubleValue(rectPort2Info.Width);
             }
-            ((Renga.IParameter)newStyleParameterContainer.Get(elbowDimensionParams.AngleParam.Item1)).SetDoubleValue(Angle);
+            newStyleParameterContainer.Get(elbowDimensionParams.AngleParam.Item1).SetDoubleValue(Angle);
             // The angle is written to the style but left out of the generated name, so elbows
             // differing only in angle get the same name.
             var entityName = $"АЕ. {categoryText} {Port1Info}-{Port2Info}";
-            ((Renga.IParameter)newStyleParameterContainer.Get(Renga.Parameters.EntityName)).SetStringValue(entityName);
+            newStyleParameterContainer.Get(Renga.Parameters.EntityName).SetStringValue(entityName);
             CopyParamsFromOldToNewStyle(newStyleParameterContainer, dimensionParams, oldStyleEntityParams);
         }
     }

@@ -49,22 +49,22 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.DuctFittingStyle
             // Accepts any OnePortObjectDimensionParams subclass, because each subclass maps its
             // own parameter names into the same four fields.
             var simpleFittingDimensionParams = dimensionParams as OnePortObjectDimensionParams;
-            ((IParameter)newStyleParameterContainer.Get(simpleFittingDimensionParams.ShapeParam.Item1)).SetStringValue(PortInfo.GetShapeStr());
+            newStyleParameterContainer.Get(simpleFittingDimensionParams.ShapeParam.Item1).SetStringValue(PortInfo.GetShapeStr());
             if (PortInfo is CircleDimension circlePortInfo)
             {
-                ((IParameter)newStyleParameterContainer.Get(simpleFittingDimensionParams.DiameterParam.Item1))
+                newStyleParameterContainer.Get(simpleFittingDimensionParams.DiameterParam.Item1)
                     .SetDoubleValue(circlePortInfo.Diameter);
             }
             else if (PortInfo is RectDimension rectPortInfo)
             {
-                ((IParameter)newStyleParameterContainer.Get(simpleFittingDimensionParams.HeightParam.Item1))
+                newStyleParameterContainer.Get(simpleFittingDimensionParams.HeightParam.Item1)
                     .SetDoubleValue(rectPortInfo.Height);
-                ((IParameter)newStyleParameterContainer.Get(simpleFittingDimensionParams.WidthParam.Item1)).SetDoubleValue(rectPortInfo.Width);
+                newStyleParameterContainer.Get(simpleFittingDimensionParams.WidthParam.Item1).SetDoubleValue(rectPortInfo.Width);
             }
             // Example: category text "Заглушка" and a round port give "АЕ. Заглушка " followed by
             // the port's ToString text.
             var entityName = $"АЕ. {categoryText} {PortInfo}";
-            ((IParameter)newStyleParameterContainer.Get(Parameters.EntityName)).SetStringValue(entityName);
+            newStyleParameterContainer.Get(Parameters.EntityName).SetStringValue(entityName);
             CopyParamsFromOldToNewStyle(newStyleParameterContainer, dimensionParams, oldStyleEntityParams);
         }
     }

@@ -31,31 +31,31 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.DuctFittingStyle
             // Cast to ElbowDimensionParams rather than ReducerDimensionParams, so any elbow-shaped
             // params work; other types give null and throw on the next line.
             var reducerDimensionParams = dimensionParams as ElbowDimensionParams;
-            ((Renga.IParameter)newStyleParameterContainer.Get(reducerDimensionParams.Port1ShapeParam.Item1)).SetStringValue(Port1Info.GetShapeStr());
-            ((Renga.IParameter)newStyleParameterContainer.Get(reducerDimensionParams.Port2ShapeParam.Item1)).SetStringValue(Port2Info.GetShapeStr());
+            newStyleParameterContainer.Get(reducerDimensionParams.Port1ShapeParam.Item1).SetStringValue(Port1Info.GetShapeStr());
+            newStyleParameterContainer.Get(reducerDimensionParams.Port2ShapeParam.Item1).SetStringValue(Port2Info.GetShapeStr());
             if (Port1Info is CircleDimension circlePort1Value)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(reducerDimensionParams.Port1DiameterParam.Item1)).SetDoubleValue(circlePort1Value.Diameter);
+                newStyleParameterContainer.Get(reducerDimensionParams.Port1DiameterParam.Item1).SetDoubleValue(circlePort1Value.Diameter);
             }
             else if (Port1Info is RectDimension rectPort1Info)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(reducerDimensionParams.Port1HeightParam.Item1)).SetDoubleValue(rectPort1Info.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(reducerDimensionParams.Port1WidthParam.Item1)).SetDoubleValue(rectPort1Info.Width);
+                newStyleParameterContainer.Get(reducerDimensionParams.Port1HeightParam.Item1).SetDoubleValue(rectPort1Info.Height);
+                newStyleParameterContainer.Get(reducerDimensionParams.Port1WidthParam.Item1).SetDoubleValue(rectPort1Info.Width);
             }
 
             if (Port2Info is CircleDimension circlePort2Value)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(reducerDimensionParams.Port2DiameterParam.Item1)).SetDoubleValue(circlePort2Value.Diameter);
+                newStyleParameterContainer.Get(reducerDimensionParams.Port2DiameterParam.Item1).SetDoubleValue(circlePort2Value.Diameter);
             }
             else if (Port2Info is RectDimension rectPort2Info)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(reducerDimensionParams.Port2HeightParam.Item1)).SetDoubleValue(rectPort2Info.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(reducerDimensionParams.Port2WidthParam.Item1)).SetDoubleValue(rectPort2Info.Width);
+                newStyleParameterContainer.Get(reducerDimensionParams.Port2HeightParam.Item1).SetDoubleValue(rectPort2Info.Height);
+                newStyleParameterContainer.Get(reducerDimensionParams.Port2WidthParam.Item1).SetDoubleValue(rectPort2Info.Width);
             }
             // Example: ports that render as "200" and "100x50" with category text "Переход"
             // produce "АЕ. Переход 200-100x50".
             var entityName = $"АЕ. {categoryText} {Port1Info}-{Port2Info}";
-            ((Renga.IParameter)newStyleParameterContainer.Get(Renga.Parameters.EntityName)).SetStringValue(entityName);
+            newStyleParameterContainer.Get(Renga.Parameters.EntityName).SetStringValue(entityName);
             CopyParamsFromOldToNewStyle(newStyleParameterContainer, dimensionParams, oldStyleEntityParams);
         }
     }

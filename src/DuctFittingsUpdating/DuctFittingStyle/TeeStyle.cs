@@ -52,40 +52,40 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.DuctFittingStyle
             // CrossDimensionParams passes this cast too, but CrossStyle overrides the method so
             // Branch2 is still written.
             var teeDimensionParams = dimensionParams as TeeDimensionParams;
-            ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.Port1ShapeParam.Item1)).SetStringValue(Port1Info.GetShapeStr());
-            ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.Port2ShapeParam.Item1)).SetStringValue(Port2Info.GetShapeStr());
-            ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.BranchShapeParam.Item1)).SetStringValue(BranchInfo.GetShapeStr());
+            newStyleParameterContainer.Get(teeDimensionParams.Port1ShapeParam.Item1).SetStringValue(Port1Info.GetShapeStr());
+            newStyleParameterContainer.Get(teeDimensionParams.Port2ShapeParam.Item1).SetStringValue(Port2Info.GetShapeStr());
+            newStyleParameterContainer.Get(teeDimensionParams.BranchShapeParam.Item1).SetStringValue(BranchInfo.GetShapeStr());
             if (Port1Info is CircleDimension circlePort1Value)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.Port1DiameterParam.Item1)).SetDoubleValue(circlePort1Value.Diameter);
+                newStyleParameterContainer.Get(teeDimensionParams.Port1DiameterParam.Item1).SetDoubleValue(circlePort1Value.Diameter);
             }
             else if (Port1Info is RectDimension rectPort1Info)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.Port1HeightParam.Item1)).SetDoubleValue(rectPort1Info.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.Port1WidthParam.Item1)).SetDoubleValue(rectPort1Info.Width);
+                newStyleParameterContainer.Get(teeDimensionParams.Port1HeightParam.Item1).SetDoubleValue(rectPort1Info.Height);
+                newStyleParameterContainer.Get(teeDimensionParams.Port1WidthParam.Item1).SetDoubleValue(rectPort1Info.Width);
             }
 
             if (Port2Info is CircleDimension circlePort2Value)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.Port2DiameterParam.Item1)).SetDoubleValue(circlePort2Value.Diameter);
+                newStyleParameterContainer.Get(teeDimensionParams.Port2DiameterParam.Item1).SetDoubleValue(circlePort2Value.Diameter);
             }
             else if (Port2Info is RectDimension rectPort2Info)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.Port2HeightParam.Item1)).SetDoubleValue(rectPort2Info.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.Port2WidthParam.Item1)).SetDoubleValue(rectPort2Info.Width);
+                newStyleParameterContainer.Get(teeDimensionParams.Port2HeightParam.Item1).SetDoubleValue(rectPort2Info.Height);
+                newStyleParameterContainer.Get(teeDimensionParams.Port2WidthParam.Item1).SetDoubleValue(rectPort2Info.Width);
             }
             if (BranchInfo is CircleDimension circleBranchValue)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.BranchDiameterParam.Item1)).SetDoubleValue(circleBranchValue.Diameter);
+                newStyleParameterContainer.Get(teeDimensionParams.BranchDiameterParam.Item1).SetDoubleValue(circleBranchValue.Diameter);
             }
             else if (BranchInfo is RectDimension rectBranchInfo)
             {
-                ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.BranchHeightParam.Item1)).SetDoubleValue(rectBranchInfo.Height);
-                ((Renga.IParameter)newStyleParameterContainer.Get(teeDimensionParams.BranchWidthParam.Item1)).SetDoubleValue(rectBranchInfo.Width);
+                newStyleParameterContainer.Get(teeDimensionParams.BranchHeightParam.Item1).SetDoubleValue(rectBranchInfo.Height);
+                newStyleParameterContainer.Get(teeDimensionParams.BranchWidthParam.Item1).SetDoubleValue(rectBranchInfo.Width);
             }
             // The name lists ports in the order main, second, branch.
             var entityName = $"АЕ. {categoryText} {Port1Info}-{Port2Info}-{BranchInfo}";
-            ((Renga.IParameter)newStyleParameterContainer.Get(Renga.Parameters.EntityName)).SetStringValue(entityName);
+            newStyleParameterContainer.Get(Renga.Parameters.EntityName).SetStringValue(entityName);
             CopyParamsFromOldToNewStyle(newStyleParameterContainer, dimensionParams, oldStyleEntityParams);
         }
     }
