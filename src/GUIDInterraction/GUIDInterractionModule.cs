@@ -53,8 +53,7 @@ namespace TalbeTra.Modules.GUIDInterraction
 
         private void SelectedObjectGUIDAction(object sender, System.EventArgs e)
         {
-            // The cast assumes the selection comes back as an int array.
-            int[] selectedIds = (int[])m_app.Selection.GetSelectedObjects();
+            int[] selectedIds = m_app.Selection.GetSelectedObjects();
             var objectInfo = new List<string[]>(selectedIds.Length);
 
             IModel currentModel = m_app.getCurrentModel();

@@ -32,7 +32,7 @@ namespace TalbeTra.Modules.HeatInflows
         {
             IModelObjectCollection currentModelObjects = m_app.getCurrentModel().GetObjects();
             WindowExportParametersCollector windowExportParametersCollector = new WindowExportParametersCollector(ref m_app, ref currentModelObjects, roomReplaceParameters);
-            int[] selectedObjectIds = (int[])m_app.Selection.GetSelectedObjects();
+            int[] selectedObjectIds = m_app.Selection.GetSelectedObjects();
             if (selectedObjectIds.Length == 0)
             {
                 // включить в выгрузку все окна

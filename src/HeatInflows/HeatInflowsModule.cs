@@ -119,7 +119,7 @@ namespace TalbeTra.Modules.HeatInflows
         private List<IModelObject> SetWindowsOrientationImpl(double trueNorthAngle)
         {
             IModelObjectCollection currentModelObjects = m_app.getCurrentModel().GetObjects();
-            int[] selectedObjectIds = (int[])m_app.Selection.GetSelectedObjects();
+            int[] selectedObjectIds = m_app.Selection.GetSelectedObjects();
 
             List<IModelObject> windows;
             if (selectedObjectIds.Length == 0)

@@ -103,7 +103,7 @@ namespace TalbeTra.Modules.Aerodynamics.PointsInteractor
         }
         public void SetStartPointAction(object s, EventArgs e)
         {
-            int[] selection = (int[])m_app.Selection.GetSelectedObjects();
+            int[] selection = m_app.Selection.GetSelectedObjects();
             // Zero or several selected objects are both rejected, and the message reports the
             // actual count.
             if (selection.Length != 1)
@@ -134,7 +134,7 @@ namespace TalbeTra.Modules.Aerodynamics.PointsInteractor
 
         public void SetEndPointAction(object s, EventArgs e)
         {
-            int[] selection = (int[])m_app.Selection.GetSelectedObjects();
+            int[] selection = m_app.Selection.GetSelectedObjects();
             if (selection.Length != 1)
             {
                 Utils.ShowMessageBox(String.Format("Для назначения конечной точки выделите только один объект.\nОбъектов выделено: {0}",
