@@ -33,15 +33,15 @@ namespace TalbeTra.Modules.ConsumptionsSumming
             {
                 var connectedRoutes = objectsAndConnectedRoutesWithIndex.v.connectedRoutes;
 
-                var Ids = connectedRoutes.Select(id => objectCollection.GetById(id))
+                var systemStyleIds = connectedRoutes.Select(id => objectCollection.GetById(id))
                     .Select(obj => obj as Renga.IRouteParams)
                     .Select(routeParams => routeParams.SystemStyleId);
 
                 // Only a group whose routes all share one system style gets that style's name and
                 // color; mixed styles fall back to the unknown-system name with no color.
-                if (Ids.Distinct().Count() == 1)
+                if (systemStyleIds.Distinct().Count() == 1)
                 {
-                    var systemStyleId = Ids.First();
+                    var systemStyleId = systemStyleIds.First();
                     Renga.ISystemStyle system = m_app.Project.SystemStyleManager.GetSystemStyle(systemStyleId);
                     string originalName = system.Name;
                     Renga.Color systemColor = system.Color;

@@ -36,7 +36,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
             RoutePoint startRoutePoint = m_algorithms.CollectLeafs(systemAdjacencyList).First();
             FindDuctAccessoriesToUpdate(systemAdjacencyList, startRoutePoint, visited, ductAccessoriesToUpdate);
 
-            List<(int, string)> uselessAccessories = new List<(int, string)>();
+            List<(int, string)> errors = new List<(int, string)>();
             foreach (var pair in ductAccessoriesToUpdate)
             {
                 // Each accessory is handled on its own, and a failure is recorded without stopping
@@ -44,10 +44,10 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
                 var (id, error) = TryUpdateDuctAccessory(pair.Key, pair.Value);
                 if (error != null)
                 {
-                    uselessAccessories.Add((id, error));
+                    errors.Add((id, error));
                 }
             }
-            return uselessAccessories;
+            return errors;
         }
 
         /// <summary>
@@ -137,7 +137,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
         {
             var objects = Utils.getCurrentModel(m_app).GetObjects();
             var ductAccessory = objects.GetById(ductAccessoryCandidateIdToUpdate);
-            var helper = new DuctAccessoryStyleManager(ref m_app);
+            var ductAccessoryStyleManager = new DuctAccessoryStyleManager(ref m_app);
 
             var parameters = ductAccessory.GetParameters();
             var styleIdParam = parameters.Get(Renga.Parameters.DuctAccessoryStyleId);
@@ -149,7 +149,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
                 return (ductAccessoryCandidateIdToUpdate, errorMessage);
             }
 
-            Renga.IEntity newStyleEntity = helper.GetOrCreateStyleEntity(ductAccessoryStyle, ductAccessoryStyleId, ductAccessoryCategory);
+            Renga.IEntity newStyleEntity = ductAccessoryStyleManager.GetOrCreateStyleEntity(ductAccessoryStyle, ductAccessoryStyleId, ductAccessoryCategory);
             
             // Only the style id change goes in an undoable operation. A style created by
             // GetOrCreateStyleEntity is committed separately beforehand.

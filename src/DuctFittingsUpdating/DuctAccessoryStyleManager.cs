@@ -107,8 +107,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
             // written into its own parameter slots.
             var dimensionParams = GetDimensionParams(parameters, ductAccessoryCategory);
             var oldParams = ductAccessoryStyles.GetById(oldStyleId) as Renga.IParameterContainer;
-            var paramName = ductCategoryEntity.Name;
-            neededStyle.SetNewStyleEntityParams(parameters, dimensionParams, oldParams, paramName);
+            neededStyle.SetNewStyleEntityParams(parameters, dimensionParams, oldParams, ductCategoryEntity.Name);
             operation1.Apply();
             return createdEntity;
         }

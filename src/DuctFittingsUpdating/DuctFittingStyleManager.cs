@@ -108,8 +108,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
             // own parameters.
             var dimensionParams = GetDimensionParams(parameters, ductFittingCategory);
             var oldParams = ductFittingStyles.GetById(oldStyleId) as Renga.IParameterContainer;
-            var paramName = ductCategoryEntity.Name;
-            neededStyle.SetNewStyleEntityParams(parameters, dimensionParams, oldParams, paramName);
+            neededStyle.SetNewStyleEntityParams(parameters, dimensionParams, oldParams, ductCategoryEntity.Name);
             operation1.Apply();
             return createdEntity;
         }

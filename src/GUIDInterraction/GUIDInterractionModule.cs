@@ -39,16 +39,16 @@ namespace TalbeTra.Modules.GUIDInterraction
 
         public IAction CreateSelectedObjectGUIDAction()
         {
-            IAction notYetFoundByGUIDAction = m_app.UI.CreateAction();
-            notYetFoundByGUIDAction.DisplayName = "«Уникальный идентификатор» выделенного объекта";
-            notYetFoundByGUIDAction.Icon = Utils.CreateIcon(m_app.UI, "10_id_obekta.png");
+            IAction selectedObjectGUIDAction = m_app.UI.CreateAction();
+            selectedObjectGUIDAction.DisplayName = "«Уникальный идентификатор» выделенного объекта";
+            selectedObjectGUIDAction.Icon = Utils.CreateIcon(m_app.UI, "10_id_obekta.png");
 
-            ActionEventSource notYetFoundByGUIDActionSource = new ActionEventSource(notYetFoundByGUIDAction);
-            notYetFoundByGUIDActionSource.Triggered += SelectedObjectGUIDAction;
+            ActionEventSource selectedObjectGUIDActionSource = new ActionEventSource(selectedObjectGUIDAction);
+            selectedObjectGUIDActionSource.Triggered += SelectedObjectGUIDAction;
 
-            m_eventSources.Add(notYetFoundByGUIDActionSource);
+            m_eventSources.Add(selectedObjectGUIDActionSource);
 
-            return notYetFoundByGUIDAction;
+            return selectedObjectGUIDAction;
         }
 
         private void SelectedObjectGUIDAction(object sender, System.EventArgs e)
@@ -71,10 +71,10 @@ namespace TalbeTra.Modules.GUIDInterraction
                 objectNumber++;
             }
             
-            SelectedGUIDsForm SelectedGUIDs = new SelectedGUIDsForm($"Количество выделенных объектов: {selectedIds.Length}", objectInfo, m_app.Selection);
+            SelectedGUIDsForm selectedGUIDsForm = new SelectedGUIDsForm($"Количество выделенных объектов: {selectedIds.Length}", objectInfo, m_app.Selection);
             // Modal: the handler returns only after the dialog closes.
-            SelectedGUIDs.ShowDialog();
-            SelectedGUIDs.Dispose();
+            selectedGUIDsForm.ShowDialog();
+            selectedGUIDsForm.Dispose();
         }
         
         private void FindByGUIDAction()

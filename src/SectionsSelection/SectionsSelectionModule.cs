@@ -14,7 +14,7 @@ namespace TalbeTra.Modules.SectionsSelection
     {
         private readonly Algorithms.Algorithms m_algorithms;
         /// <summary>
-        /// Takes one system's duct objects and returns (id, type) pairs that are handed to
+        /// Takes one system's duct objects and returns (id, message) pairs that are handed to
         /// ManualUpdateForm.
         /// </summary>
         private readonly Func<Dictionary<RoutePoint, List<RoutePoint>>, List<(int, string)>> m_ductObjectsUpdatingCallback;
@@ -62,7 +62,7 @@ namespace TalbeTra.Modules.SectionsSelection
                 var validationResult =
                     sectionsSelector.ValidateSystems( systemIndexes, objectsOnConnectedRoutesIdsAndConnectedRoutes );
 
-                List<(int, string)> idsAndTypes = new List<(int, string)>();
+                List<(int, string)> idsAndMessages = new List<(int, string)>();
 
                 foreach ( var (ductObjects, firstRoutePoint) in validationResult.CorrectSystems )
                 {
@@ -83,7 +83,7 @@ namespace TalbeTra.Modules.SectionsSelection
                     if ( parametersForm.UpdateFittings )
                     {
                         var result = m_ductObjectsUpdatingCallback( ductObjects );
-                        idsAndTypes.AddRange( result );
+                        idsAndMessages.AddRange( result );
                     }
                 }
 
@@ -108,9 +108,9 @@ namespace TalbeTra.Modules.SectionsSelection
                 {
                     // The manual form appears only when there are pairs to show. Otherwise any
                     // window left from an earlier run is closed.
-                    if ( idsAndTypes.Count != 0 )
+                    if ( idsAndMessages.Count != 0 )
                     {
-                        var manualForm = new ManualUpdateForm( idsAndTypes, ref m_app );
+                        var manualForm = new ManualUpdateForm( idsAndMessages, ref m_app );
                         manualForm.Show();
                     }
                     else
