@@ -66,8 +66,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
             // diameter outside that list makes selection throw here.
             if (!table.Select(x => x.Item1).Contains((int)requiredDiameter)) throw new System.Exception($"В таблице не найден диаметр {requiredDiameter}");
 
-            var entry = table.Find(x => x.Item1 == requiredDiameter);
-            var (diameter, speed) = entry;
+            var (diameter, speed) = table.Find(x => x.Item1 == requiredDiameter);
 
             return (new CircleDimension(diameter), speed);
         }
@@ -83,23 +82,20 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                 double prevDuctSpeed = GetTableEntry(DiameterBySpeedTable, prevDuctCircleDimension.Diameter).Item2;
                 if (0.85 * m_averageSpeed <= prevDuctSpeed && prevDuctSpeed <= m_maxSpeed)
                 {
-                    var (dimension, speed) = GetTableEntry(DiameterBySpeedTable, prevDuctCircleDimension.Diameter);
-                    return (dimension, speed);
+                    return GetTableEntry(DiameterBySpeedTable, prevDuctCircleDimension.Diameter);
                 }
                 double nearestLessToAverageSpeedDiameter = FindNearestLessDiameterToSpeed(DiameterBySpeedTable, m_averageSpeed);
                 // Otherwise the smallest of the previous diameter, the maximum diameter and the
                 // average-speed fit is taken, so the section never grows past the previous duct,
                 // unless the previous one is too small for this flow's maximum speed.
                 double diameter = (new double[] { prevDuctSpeed <= m_maxSpeed ? prevDuctCircleDimension.Diameter : m_maxDiameter, m_maxDiameter, nearestLessToAverageSpeedDiameter}).Min();
-                var (dim, sp) = GetTableEntry(DiameterBySpeedTable, diameter);
-                return (dim, sp);
+                return GetTableEntry(DiameterBySpeedTable, diameter);
             }
             // With no round predecessor, the smallest diameter at or under the maximum speed is
             // taken, then capped at the maximum diameter.
             double nearestToMaxSpeedDiameter = FindNearestLessDiameterToSpeed(DiameterBySpeedTable, m_maxSpeed);
             double resultDiameter = nearestToMaxSpeedDiameter > m_maxDiameter ? m_maxDiameter : nearestToMaxSpeedDiameter;
-            var (dimens, speeds) = GetTableEntry(DiameterBySpeedTable, resultDiameter);
-            return (dimens, speeds);
+            return GetTableEntry(DiameterBySpeedTable, resultDiameter);
         }
     }
 }

@@ -145,8 +145,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                 // kept unchanged.
                 if (0.85 * m_averageSpeed <= prevDuctSpeed && prevDuctSpeed <= m_maxSpeed)
                 {
-                    var (prevDimension, prevSpeed) = GetTableEntry(dimensionBySpeedTable, prevDuctRectDimension);
-                    return (prevDimension, prevSpeed);
+                    return GetTableEntry(dimensionBySpeedTable, prevDuctRectDimension);
                 }
 
                 var nearestLessEntryToAverageSpeed = GetTableEntry(dimensionBySpeedTable, FindNearestLessDimensionToSpeed(dimensionBySpeedTable, m_averageSpeed));
@@ -171,9 +170,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                 RectDimension dimension = (new RectDimension[] { prevDuctRectDimension, m_maxDimension, targetDimension }).OrderBy(d => d.HydraulicDiameter).First(); 
                 if (!TableContainsDimension(dimensionBySpeedTable, dimension))
                     AddEntryToCustomDimensionsTable(dimension, ductConsumption);
-                var (resDimension, resSpeed) = GetTableEntry(dimensionBySpeedTable, dimension);
-
-                return (resDimension, resSpeed);
+                return GetTableEntry(dimensionBySpeedTable, dimension);
             }
             else 
             {
@@ -187,8 +184,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                     {
                         AddEntryToCustomDimensionsTable(m_maxDimension, ductConsumption);
                     }
-                    var (dimension, speed) = GetTableEntry(dimensionBySpeedTable, m_maxDimension);
-                    return (dimension, speed);
+                    return GetTableEntry(dimensionBySpeedTable, m_maxDimension);
                 }
                 else if (nearestLessToMaxSpeedDimension.Height > m_maxDimension.Height && nearestLessToMaxSpeedDimension.Width <= m_maxDimension.Width)
                 {
@@ -200,8 +196,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                     {
                         AddEntryToCustomDimensionsTable(dim, ductConsumption);
                     }
-                    var (dimension, speed) = GetTableEntry(dimensionBySpeedTable, dim);
-                    return (dimension, speed);
+                    return GetTableEntry(dimensionBySpeedTable, dim);
                 }
                 else if (nearestLessToMaxSpeedDimension.Width > m_maxDimension.Width && nearestLessToMaxSpeedDimension.Height <= m_maxDimension.Height)
                 {
@@ -213,13 +208,11 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                     {
                         AddEntryToCustomDimensionsTable(dim, ductConsumption);
                     }
-                    var (dimension, speed) = GetTableEntry(dimensionBySpeedTable, dim);
-                    return (dimension, speed);
+                    return GetTableEntry(dimensionBySpeedTable, dim);
                 }
                 else
                 {
-                    var (dimension, speed) = GetTableEntry(dimensionBySpeedTable, nearestLessToMaxSpeedDimension);
-                    return (dimension, speed);
+                    return GetTableEntry(dimensionBySpeedTable, nearestLessToMaxSpeedDimension);
                 }
             }
         }
