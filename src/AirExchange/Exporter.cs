@@ -87,7 +87,7 @@ namespace TalbeTra.Modules.AirExchange
             var result = FilterOutRoomsWithNoVentilation(currentModelObjects, roomIdsForExport);
             if (result.Count == 0)
             {
-                throw new Exception($"во всех экспортируемых помещениях отсутствует вентиляция. Для экспорта выставьте свойство \"{Properties.NoVentilation.Description.Name}\" в значение \"{"Нет"}\"");
+                throw new Exception($"во всех экспортируемых помещениях отсутствует вентиляция. Для экспорта выставьте свойство \"{Properties.NoVentilation.Description.Name}\" в значение \"Нет\"");
             }
 
             return result;

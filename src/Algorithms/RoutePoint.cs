@@ -54,9 +54,8 @@ namespace TalbeTra.Modules.Algorithms
 
         public override bool Equals(object obj)
         {
-            if (obj is RoutePoint)
+            if (obj is RoutePoint r)
             {
-                RoutePoint r = (RoutePoint)obj;
                 return Equals(r);
             }
             return false;

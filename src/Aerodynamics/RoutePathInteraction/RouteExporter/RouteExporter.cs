@@ -7,6 +7,7 @@ using Newtonsoft.Json;
 using TalbeTra.Modules.Algorithms;
 using TalbeTra.Modules.Aerodynamics.RoutePathInteraction.RouteExporter.ExportParams;
 using TalbeTra.Modules.PointsInteraction;
+using TalbeTra.Modules.Telemetry;
 
 namespace TalbeTra.Modules.Aerodynamics.RoutePathInteraction.RouteExporter
 {
@@ -254,7 +255,7 @@ namespace TalbeTra.Modules.Aerodynamics.RoutePathInteraction.RouteExporter
                     return;
                 // Telemetry is sent only after the file is written. It is not awaited, so a send
                 // failure cannot block or fail the export.
-                Telemetry.TaskExtensions.FireAndForget(Telemetry.YandexMetrikaEventSender.SendExportAerodynamicsEventAsync());
+                YandexMetrikaEventSender.SendExportAerodynamicsEventAsync().FireAndForget();
                 Utils.ShowMessageBox($"Данные успешно экспортированы в файл\n{exportedFilePath}", MessageBoxIcon.Information);
             }
             catch (Exception ex)
