@@ -132,16 +132,12 @@ namespace TalbeTra.Modules.ConsumptionsSumming
             if (Utils.DuctType(m_app, duct, out dimension) == DuctProfile.DuctProfile_Circle)
             {
                 CircleDimension circleDimension = dimension as CircleDimension;
-                                double circleDuctSquare = Utils.CalculateCircleDuctSquare(circleDimension.Diameter);
-
-                return circleDuctSquare;
+                return Utils.CalculateCircleDuctSquare(circleDimension.Diameter);
             }
             else
             {
                 RectDimension rectDimension = dimension as RectDimension;
-                                double rectDuctSquare = Utils.CalculateRectDuctSquare(rectDimension.Height, rectDimension.Width);
-
-                return rectDuctSquare;
+                return Utils.CalculateRectDuctSquare(rectDimension.Height, rectDimension.Width);
             }
         }
         private double GetLeafConsumption(RoutePoint point)

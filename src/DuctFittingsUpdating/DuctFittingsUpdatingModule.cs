@@ -93,14 +93,12 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
                         Dictionary<RoutePoint, List<RoutePoint>> systemRouteAdjacencyList =
                             m_algorithms.GetObjectsAdjacencyListForSystem(objectsOnRoutesIds);
 
-                        List<(int modelObjId, string errMsg)> some_errors = UpdateDuctObjects(systemRouteAdjacencyList);
-                        errors.AddRange(some_errors);
+                        errors.AddRange(UpdateDuctObjects(systemRouteAdjacencyList));
                     }
 
                     // The event is sent once per run, whether or not there were errors. It is not
                     // awaited, so the result is shown without waiting for the request.
-                    var sendUpdateFittingsEvent = YandexMetrikaEventSender.SendUpdateFittingsEventAsync();
-                    sendUpdateFittingsEvent.FireAndForget();
+                    YandexMetrikaEventSender.SendUpdateFittingsEventAsync().FireAndForget();
 
                     if (errors.Count != 0)
                     {

@@ -145,11 +145,10 @@ namespace TalbeTra.Modules.HeatInflows
                     .ToArray()
             };
 
-            System.Windows.Forms.SaveFileDialog saveFileDialog = m_saveFileDialog;
             // The timestamp keeps the default file name unique from one export to the next, down
             // to the second.
-            saveFileDialog.FileName = $"heat_inflows_data_{DateTime.Now:yyyyMMdd_HHmmss}";
-            if (saveFileDialog.ShowDialog(TalbeTra.Utils.OwnerFormForFileDialogForms) != System.Windows.Forms.DialogResult.OK)
+            m_saveFileDialog.FileName = $"heat_inflows_data_{DateTime.Now:yyyyMMdd_HHmmss}";
+            if (m_saveFileDialog.ShowDialog(TalbeTra.Utils.OwnerFormForFileDialogForms) != System.Windows.Forms.DialogResult.OK)
             {
                 // Null means the user cancelled; Export passes it on and the caller quits without
                 // showing a message.
@@ -157,9 +156,9 @@ namespace TalbeTra.Modules.HeatInflows
             }
             // Once the initial directory is cleared, RestoreDirectory lets the dialog reopen in
             // the last folder used instead of going back to Downloads.
-            saveFileDialog.InitialDirectory = ""; // запомнить папку до окончание сессии
-            System.IO.File.WriteAllText(saveFileDialog.FileName, JsonConvert.SerializeObject(jsonObject, Formatting.Indented));
-            return saveFileDialog.FileName;
+            m_saveFileDialog.InitialDirectory = ""; // запомнить папку до окончание сессии
+            System.IO.File.WriteAllText(m_saveFileDialog.FileName, JsonConvert.SerializeObject(jsonObject, Formatting.Indented));
+            return m_saveFileDialog.FileName;
         }
 
         public string Export(RoomReplaceParameters roomReplaceParameters)

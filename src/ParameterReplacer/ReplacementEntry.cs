@@ -67,8 +67,7 @@ namespace TalbeTra.Modules.ParameterReplacer
         {
             // Hashes the same four fields that Equals compares, which keeps equal entries on equal
             // hash codes. Name may be null; the tuple hash accepts that.
-            var firstHashableObject = (Type, Guid, Name, ValueType);
-            return firstHashableObject.GetHashCode();
+            return (Type, Guid, Name, ValueType).GetHashCode();
         }
     }
 }

@@ -220,7 +220,6 @@ namespace TalbeTra.Modules.SectionsSelection
 
         private void InitializeComponent()
         {
-            var groupFont = new Font( "Segoe UI", 9F, FontStyle.Regular, GraphicsUnit.Point, (byte)204 );
             this.groupBox1 = new GroupBox();
             this.rectRadioButton = new RadioButton();
             this.circleRadioButton = new RadioButton();
@@ -513,7 +512,6 @@ namespace TalbeTra.Modules.SectionsSelection
             this.groupBox3.PerformLayout();
             this.ResumeLayout( false );
             this.PerformLayout();
-            groupFont.Dispose();
         }
     }
 

@@ -82,8 +82,7 @@ namespace TalbeTra.Modules.SectionsSelection
                     // collected across all systems.
                     if ( parametersForm.UpdateFittings )
                     {
-                        var result = m_ductObjectsUpdatingCallback( ductObjects );
-                        idsAndMessages.AddRange( result );
+                        idsAndMessages.AddRange( m_ductObjectsUpdatingCallback( ductObjects ) );
                     }
                 }
 

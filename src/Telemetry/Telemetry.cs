@@ -128,7 +128,7 @@ namespace TalbeTra.Modules.Telemetry
 
             try
             {
-                var response = await m_httpClient.GetAsync(request).ConfigureAwait(false);
+                await m_httpClient.GetAsync(request).ConfigureAwait(false);
             }
             catch (HttpRequestException)
             {
