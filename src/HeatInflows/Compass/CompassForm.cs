@@ -4,7 +4,7 @@ using System.Windows.Forms;
 
 namespace TalbeTra.Modules.HeatInflows.Compass
 {
-    // 3. Модальная форма для настройки Compas
+    // Модальная форма для настройки компаса
     public class CompassForm : Form
     {
         /// <summary>
