@@ -104,7 +104,7 @@ namespace TalbeTra.Modules.AirExchange
                 return roomQuantities.Get(roomSquareEntry.Guid).AsArea(AreaUnit.AreaUnit_Meters2);
             }
 
-            return GetProprtyEntryValue(roomSquareEntry, roomProperties);
+            return GetPropertyEntryValue(roomSquareEntry, roomProperties);
         }
 
         private double GetHeight(IParameterContainer roomParameters, IPropertyContainer roomProperties)
@@ -117,7 +117,7 @@ namespace TalbeTra.Modules.AirExchange
                 return roomParameters.Get(Parameters.RoomHeight).GetDoubleValue() / 1000.0;
             }
 
-            return GetProprtyEntryValue(roomHeightEntry, roomProperties);
+            return GetPropertyEntryValue(roomHeightEntry, roomProperties);
         }
 
         private double GetVolume(IQuantityContainer roomQuantities, IPropertyContainer roomProperties)
@@ -130,7 +130,7 @@ namespace TalbeTra.Modules.AirExchange
 
             }
 
-            return GetProprtyEntryValue(roomVolumeEntry, roomProperties);
+            return GetPropertyEntryValue(roomVolumeEntry, roomProperties);
         }
 
         protected string GetRoomBlockNumber(IPropertyContainer roomProperties)
@@ -175,7 +175,7 @@ namespace TalbeTra.Modules.AirExchange
                 case PropertyType.PropertyType_Undefined:
                     return null;
                 default:
-                    return GetProprtyEntryValue(entry, roomProperties).ToString();
+                    return GetPropertyEntryValue(entry, roomProperties).ToString();
             }
         }
 
@@ -183,7 +183,7 @@ namespace TalbeTra.Modules.AirExchange
         /// Each typed value is read in a fixed unit: degrees, m², m, kg or m³. Other types are
         /// read as plain doubles.
         /// </summary>
-        private double GetProprtyEntryValue(ReplacementEntry entry, IPropertyContainer roomProperties)
+        private double GetPropertyEntryValue(ReplacementEntry entry, IPropertyContainer roomProperties)
         {
             switch (entry.ValueType)
             {

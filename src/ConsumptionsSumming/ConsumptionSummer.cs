@@ -59,15 +59,15 @@ namespace TalbeTra.Modules.ConsumptionsSumming
             return systemsValidationResult;
         }
 
-        public void SupUpComsuptions(Dictionary<RoutePoint, List<RoutePoint>> correctSystemAdjacencyList, RoutePoint rootPoint)
+        public void SumUpConsumptions(Dictionary<RoutePoint, List<RoutePoint>> correctSystemAdjacencyList, RoutePoint rootPoint)
         {
             // A fresh visited set per system keeps points from one system from blocking the
             // traversal of another.
             HashSet<RoutePoint> visited = new HashSet<RoutePoint>();
-            SupUpComsuptionsPostOrderDFS(correctSystemAdjacencyList, rootPoint, visited);
+            SumUpConsumptionsPostOrderDFS(correctSystemAdjacencyList, rootPoint, visited);
         }
 
-        private double SupUpComsuptionsPostOrderDFS(Dictionary<RoutePoint, List<RoutePoint>> adjacencyList,
+        private double SumUpConsumptionsPostOrderDFS(Dictionary<RoutePoint, List<RoutePoint>> adjacencyList,
                                                 RoutePoint currentPoint,
                                                 HashSet<RoutePoint> visited)
         {
@@ -89,7 +89,7 @@ namespace TalbeTra.Modules.ConsumptionsSumming
                 if (visited.Contains(neighbor))
                     continue;
 
-                childsSummaryConsumptionValue += SupUpComsuptionsPostOrderDFS(adjacencyList, neighbor, visited);
+                childsSummaryConsumptionValue += SumUpConsumptionsPostOrderDFS(adjacencyList, neighbor, visited);
             }
 
             // Post-order: each point is written only after all its children are summed. Example:
@@ -118,7 +118,7 @@ namespace TalbeTra.Modules.ConsumptionsSumming
                                 operation.Start();
 
                 consumptionProperty.SetDoubleValue(consumptionValue);
-                double speedValue = Utils.CaclculateDuctSpeed(consumptionValue, CalculateDuctSquare(modelObject));
+                double speedValue = Utils.CalculateDuctSpeed(consumptionValue, CalculateDuctSquare(modelObject));
                 speedProperty.SetDoubleValue(speedValue);
 
                 operation.Apply();

@@ -93,7 +93,7 @@ namespace TalbeTra.Modules.ConsumptionsSumming
                 // Valid systems are written even when others in the same selection fail, so a
                 // partial run still changes the model.
                 foreach (var (correctSystemAdjacencyList, rootPoint) in systemsValidationResult.CorrectSystems)
-                    m_consumptionSummer.SupUpComsuptions(correctSystemAdjacencyList, rootPoint);
+                    m_consumptionSummer.SumUpConsumptions(correctSystemAdjacencyList, rootPoint);
 
                 // Telemetry is sent once per run, after summing and without waiting, whether or
                 // not some systems failed.

@@ -204,11 +204,11 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
                 return false;
             }
 
-            var currrentModelObjects = Utils.getCurrentModel(m_app).GetObjects();
+            var currentModelObjects = Utils.getCurrentModel(m_app).GetObjects();
             // An accessory with no neighbours passes this test, because All is true for an empty
             // list.
             return neighbors.Select(neighbor => neighbor.GetId())
-                            .Select(id => currrentModelObjects.GetById(id))
+                            .Select(id => currentModelObjects.GetById(id))
                             .Select(obj => obj.ObjectType)
                             .All(objectType => objectType == Renga.EntityTypes.Duct);
         }

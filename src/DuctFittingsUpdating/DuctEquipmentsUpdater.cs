@@ -37,10 +37,10 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
             // Equipment without a mismatch gets a null message and is left out of the result.
             foreach (var pair in equipmentIdsToUpdate)
             {
-                var (equipmentId, errorMessade) = TryUpdateDuctEquipment(pair.Key, pair.Value);
-                if (errorMessade != null)
+                var (equipmentId, errorMessage) = TryUpdateDuctEquipment(pair.Key, pair.Value);
+                if (errorMessage != null)
                 {
-                    errors.Add((equipmentId, errorMessade));
+                    errors.Add((equipmentId, errorMessage));
                 }
             }
 

@@ -318,7 +318,7 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
 
 
             if (port1Info is RectDimension r1 && port2Info is RectDimension r2)
-                return r1.Sqaure >= r2.Sqaure ? port1Info : port2Info;
+                return r1.Square >= r2.Square ? port1Info : port2Info;
 
             throw new Exception($"{port1Info} и {port2Info} имеют разные сечения");
         }
@@ -329,12 +329,12 @@ namespace TalbeTra.Modules.DuctFittingsUpdating
             IModelObject ductFitting = Utils.getCurrentModel(m_app).GetObjects().GetById(ductFittingCandidateIdToUpdate);
             DuctFittingStyleManager ductFittingStyleManager = new DuctFittingStyleManager(ref m_app);
 
-            IParameterContainer ductFittingParms = ductFitting.GetParameters();
-            IParameter styleParam = ductFittingParms.Get(Parameters.DuctFittingStyleId);
+            IParameterContainer ductFittingParams = ductFitting.GetParameters();
+            IParameter styleParam = ductFittingParams.Get(Parameters.DuctFittingStyleId);
             int styleId = styleParam.GetIntValue();
 
-            Guid categoryGuid = new Guid(ductFittingParms.Get(Parameters.CategoryId).GetStringValue());
-            Utils.DuctFittingCategory category = Utils.GetDuctFittingCategory(ductFittingParms.Get(Parameters.Category).GetStringValue());
+            Guid categoryGuid = new Guid(ductFittingParams.Get(Parameters.CategoryId).GetStringValue());
+            Utils.DuctFittingCategory category = Utils.GetDuctFittingCategory(ductFittingParams.Get(Parameters.Category).GetStringValue());
 
 
             if (!CanBeUpdated(

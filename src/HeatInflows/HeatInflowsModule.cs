@@ -64,20 +64,20 @@ namespace TalbeTra.Modules.HeatInflows
             operation.Apply();
         }
 
-        public IAction CreateOpenCompasAction()
+        public IAction CreateOpenCompassAction()
         {
-            IAction openCompasAction = m_app.UI.CreateAction();
-            openCompasAction.DisplayName = $"{ModuleName}. Компас";
-            openCompasAction.Icon = CreateIcon(m_app.UI, "15_compass.png");
+            IAction openCompassAction = m_app.UI.CreateAction();
+            openCompassAction.DisplayName = $"{ModuleName}. Компас";
+            openCompassAction.Icon = CreateIcon(m_app.UI, "15_compass.png");
 
-            var eventSource = new ActionEventSource(openCompasAction);
-            eventSource.Triggered += (s, e) => SafeCallAction(OpenCompasAction);
+            var eventSource = new ActionEventSource(openCompassAction);
+            eventSource.Triggered += (s, e) => SafeCallAction(OpenCompassAction);
             m_eventSources.Add(eventSource);
 
-            return openCompasAction;
+            return openCompassAction;
         }
 
-        private void OpenCompasAction()
+        private void OpenCompassAction()
         {
             IView activeView = m_app.ActiveView;
             if (activeView.Type != ViewType.eViewType3D)
@@ -172,7 +172,7 @@ namespace TalbeTra.Modules.HeatInflows
             }
         }
 
-        public IAction CreateExportAction(Func<RoomReplaceParameters> roomReplaceParametersGettter)
+        public IAction CreateExportAction(Func<RoomReplaceParameters> roomReplaceParametersGetter)
         {
             IAction exportAction = m_app.UI.CreateAction();
             exportAction.DisplayName = $"{ModuleName}. Экспорт в {CompanyName}";
@@ -181,7 +181,7 @@ namespace TalbeTra.Modules.HeatInflows
             var eventSource = new ActionEventSource(exportAction);
             // The room parameters are fetched each time the action runs, not when the action is
             // created, so current settings are always used.
-            eventSource.Triggered += (s, e) => SafeCallAction(() => ExportAction(roomReplaceParametersGettter.Invoke()));
+            eventSource.Triggered += (s, e) => SafeCallAction(() => ExportAction(roomReplaceParametersGetter.Invoke()));
             m_eventSources.Add(eventSource);
 
             return exportAction;

@@ -61,7 +61,7 @@ namespace TalbeTra
             panel.AddToolButton(consumptionsSummingModule.CreateSumUpConsumptionsAction());
             panel.AddToolButton(sectionsSelectionModule.CreateSectionsSelectionAction());
             panel.AddToolButton(ductFittingsUpdatingModule.CreateUpdateDuctFittingsAction());
-            panel.AddToolButton(heatInflowsModule.CreateOpenCompasAction());
+            panel.AddToolButton(heatInflowsModule.CreateOpenCompassAction());
             panel.AddToolButton(heatInflowsModule.CreateSetWindowsOrientationAction());
             panel.AddToolButton(heatInflowsModule.CreateExportAction(parameterReplacerModule.GetRoomReplaceParameters));
             m_app.UI.AddExtensionToPrimaryPanel(panel);

@@ -151,7 +151,7 @@ namespace TalbeTra
                 var selectedObjects = app.Selection.GetSelectedObjects();
 
                 // Список индексов выделенных систем
-                var seletedSystemIndexes = new List<int>();
+                var selectedSystemIndexes = new List<int>();
 
                 // FormType must have a public constructor taking (connectedRoutes,
                 // systemDescriptions, app) in that order, or this throws at runtime; the compiler
@@ -170,7 +170,7 @@ namespace TalbeTra
                     {
                         // Indexes come back in whatever order the form gives; only the selection
                         // branch sorts them.
-                        seletedSystemIndexes = systemSelectionForm.GetSelectedSystemIndexes();
+                        selectedSystemIndexes = systemSelectionForm.GetSelectedSystemIndexes();
                     }
                     else { return; }
                 }
@@ -186,12 +186,12 @@ namespace TalbeTra
                         // only once, however many selected objects fall in it.
                         var hashSet = item.Item1.Concat(item.Item2).ToHashSet();
                         foreach (var selectedObject in selectedObjects)
-                            if (hashSet.Contains(selectedObject) && !seletedSystemIndexes.Contains(idx))
-                                seletedSystemIndexes.Add(idx);
+                            if (hashSet.Contains(selectedObject) && !selectedSystemIndexes.Contains(idx))
+                                selectedSystemIndexes.Add(idx);
                     }
 
                     // Сортируем индексы систем по порядку
-                    seletedSystemIndexes.Sort();
+                    selectedSystemIndexes.Sort();
 
                     // Вызываем форму с параметрами, если это форма с разделением на сечения
                     if (systemSelectionForm is SectionsSelectionForm true_systemSelectionForm)
@@ -204,7 +204,7 @@ namespace TalbeTra
 
                 // Selected objects that belong to no system leave this list empty, so the action
                 // must handle an empty list.
-                action(seletedSystemIndexes, connectedRoutes, systemDescriptions, systemSelectionForm);
+                action(selectedSystemIndexes, connectedRoutes, systemDescriptions, systemSelectionForm);
             }
             finally
             {
@@ -732,13 +732,13 @@ namespace TalbeTra
         /// <summary>
         /// Вычислить скорость Воздуховода
         /// </summary>
-        /// <param name="comsuption">Расход Воздуховода</param>
+        /// <param name="consumption">Расход Воздуховода</param>
         /// <param name="square">Площадь сечения Воздуховода</param>
         /// <returns>Скорость Воздуховода</returns>
-        public static double CaclculateDuctSpeed(double comsuption, double square)
+        public static double CalculateDuctSpeed(double consumption, double square)
         {
             // Перевод расхода из м³/ч в м³/с
-            return comsuption / 3600 / square;
+            return consumption / 3600 / square;
         }
 
         /// <summary>

@@ -100,8 +100,8 @@ namespace TalbeTra.Modules.DuctFittingsUpdating.Dimension
     {
         public double Height, Width;
 
-        public double Sqaure => Height * Width;
-        public double HydraulicDiameter => 2 * Sqaure / (Height + Width);
+        public double Square => Height * Width;
+        public double HydraulicDiameter => 2 * Square / (Height + Width);
         public RectDimension(double height, double width)
         {
             Shape = DuctProfile.DuctProfile_Rectangular;

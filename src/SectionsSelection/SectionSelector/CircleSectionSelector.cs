@@ -39,7 +39,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
             foreach (var diameter in Diameters)
             {
                 var area = Utils.CalculateCircleDuctSquare(diameter);
-                var speed = Utils.CaclculateDuctSpeed(ductConsumption, area);
+                var speed = Utils.CalculateDuctSpeed(ductConsumption, area);
                 diameterBySpeedTable.Add((diameter, speed));
             }
             return diameterBySpeedTable;

@@ -55,7 +55,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                     if ((double)dimension / height > WidthToHeightMaxRatio) continue;
                     var rectDim = new RectDimension(height, dimension);
                     var area = Utils.CalculateRectDuctSquare(height, dimension);
-                    var speed = Utils.CaclculateDuctSpeed(ductConsumption, area);
+                    var speed = Utils.CalculateDuctSpeed(ductConsumption, area);
                     dimensionBySpeedTable.Add((rectDim, speed));
                 }
             }
@@ -111,22 +111,22 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
             if (TableContainsDimension(m_customDimensionBySpeedTable, dimension)) return;
 
             var area = Utils.CalculateRectDuctSquare(dimension.Height, dimension.Width);
-            var speed = Utils.CaclculateDuctSpeed(ductConsumption, area);
+            var speed = Utils.CalculateDuctSpeed(ductConsumption, area);
             m_customDimensionBySpeedTable.Add((dimension, speed));
         }
 
         /// <exception cref="System.Exception"></exception>
-        private (RectDimension, double) GetTableEntry(List<(RectDimension, double)> table, RectDimension requiredDiamension)
+        private (RectDimension, double) GetTableEntry(List<(RectDimension, double)> table, RectDimension requiredDimension)
         {
             // Custom sizes are checked before the generated grid, so a stored custom speed takes
             // precedence.
-            if (TableContainsDimension(m_customDimensionBySpeedTable, requiredDiamension))
+            if (TableContainsDimension(m_customDimensionBySpeedTable, requiredDimension))
             {
-                return m_customDimensionBySpeedTable.Find(x => x.Item1.EqualSizes(requiredDiamension));
+                return m_customDimensionBySpeedTable.Find(x => x.Item1.EqualSizes(requiredDimension));
             }
-            if (!TableContainsDimension(table, requiredDiamension)) throw new System.Exception($"В таблице не найден размер {requiredDiamension}");
+            if (!TableContainsDimension(table, requiredDimension)) throw new System.Exception($"В таблице не найден размер {requiredDimension}");
 
-            return table.Find(x => x.Item1.EqualSizes(requiredDiamension));
+            return table.Find(x => x.Item1.EqualSizes(requiredDimension));
         }
 
         public (IDimension, double) Select(Renga.IModelObject currentDuct, IDimension prevDuctDimension)
@@ -135,7 +135,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
             var dimensionBySpeedTable = GetDimensionBySpeedTable(ductConsumption);
             // Custom sizes take this duct's flow, as the generated grid does.
             m_customDimensionBySpeedTable = m_customDimensionBySpeedTable
-                .Select(x => (x.Item1, Utils.CaclculateDuctSpeed(ductConsumption, Utils.CalculateRectDuctSquare(x.Item1.Height, x.Item1.Width)))).ToList();
+                .Select(x => (x.Item1, Utils.CalculateDuctSpeed(ductConsumption, Utils.CalculateRectDuctSquare(x.Item1.Height, x.Item1.Width)))).ToList();
 
             if (prevDuctDimension != null && prevDuctDimension is RectDimension prevDuctRectDimension)
             {

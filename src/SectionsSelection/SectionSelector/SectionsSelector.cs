@@ -24,12 +24,12 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
         /// <summary>
         /// Midpoint of the allowed range: with min 2 and max 8 it is 5.
         /// </summary>
-        private double AverageSpeedForCirle => (m_minSpeed + m_maxSpeed) / 2;
+        private double AverageSpeedForCircle => (m_minSpeed + m_maxSpeed) / 2;
         /// <summary>
         /// One third of the way from the midpoint to the maximum, so rectangular ducts aim faster:
         /// with min 2 and max 8 it is 5 + (8 - 5) / 3 = 6.
         /// </summary>
-        private double AverageSpeedForRect => AverageSpeedForCirle + (m_maxSpeed - AverageSpeedForCirle) / 3;
+        private double AverageSpeedForRect => AverageSpeedForCircle + (m_maxSpeed - AverageSpeedForCircle) / 3;
 
 
         public SectionsSelector(ref IApplication app, double minSpeed, double maxSpeed)
@@ -116,12 +116,12 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
                 IModelObject duct = currentModelObjects.GetById(currentPoint.GetId());
                 // prevDuctDimension is the section of the nearest duct above this one on the path
                 // from the root, or null for the first duct.
-                var choosenDimensions = selectAction(duct, prevDuctDimension);
+                var chosenDimensions = selectAction(duct, prevDuctDimension);
                 // Add throws if the same duct id is reached twice.
-                ductIdBySection.Add(duct.Id, choosenDimensions);
+                ductIdBySection.Add(duct.Id, chosenDimensions);
                 // Only this call's copy changes, so sibling branches each start from their shared
                 // parent's section, not from each other's.
-                prevDuctDimension = choosenDimensions.Dimension;
+                prevDuctDimension = chosenDimensions.Dimension;
             }
             
             // Every visited point needs an entry in the adjacency list, or the lookup throws.
@@ -204,7 +204,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
 
         public void SelectCircleSections(Dictionary<RoutePoint, List<RoutePoint>> objectsAdjacencyListForSystem, RoutePoint rootPoint, double minDiameter, double maxDiameter)
         {
-            CircleSectionSelector circleSelector = new CircleSectionSelector(m_app, m_maxSpeed, AverageSpeedForCirle, maxDiameter);
+            CircleSectionSelector circleSelector = new CircleSectionSelector(m_app, m_maxSpeed, AverageSpeedForCircle, maxDiameter);
 
             Dictionary<int, (IDimension Dimension, double AverageSpeed)> ductIdBySection =
                 DoSectionSelectionActionInOrder(objectsAdjacencyListForSystem, rootPoint, circleSelector.Select);

@@ -114,8 +114,8 @@ namespace TalbeTra.Modules.Aerodynamics.RoutePathInteraction.RouteExporter
                 {
                     // Every duct takes its route parameters from the single common route chosen by
                     // the user, not from a route of its own.
-                    var commoneRouteParams = currentModelObjects.GetById(m_commonRouteId) as Renga.IRouteParams;
-                    exportParams.Add(m_routeObjectsParametersGetter.GetDuctExportParams(currentObject, commoneRouteParams));
+                    var commonRouteParams = currentModelObjects.GetById(m_commonRouteId) as Renga.IRouteParams;
+                    exportParams.Add(m_routeObjectsParametersGetter.GetDuctExportParams(currentObject, commonRouteParams));
                 }
             }
             

@@ -289,7 +289,7 @@ namespace TalbeTra.Modules.Aerodynamics.RoutePathInteraction.RouteExporter
         /// <summary>
         /// An unknown system category becomes a fixed label, so the export does not fail on it.
         /// </summary>
-        private string GetSystemCategoty(SystemCategory category)
+        private string GetSystemCategory(SystemCategory category)
         {
             if (Utils.DuctSystemCategories.ContainsKey(category))
             {
@@ -341,7 +341,7 @@ namespace TalbeTra.Modules.Aerodynamics.RoutePathInteraction.RouteExporter
                 .GetById(ductStyleParameterContainer.Get(Parameters.MaterialId).GetIntValue()).Name;
 
             // The system category comes from the route's system style, not from the duct itself.
-            ductExportParams.SystemListCategory = GetSystemCategoty(
+            ductExportParams.SystemListCategory = GetSystemCategory(
                 m_app.Project.SystemStyleManager.GetSystemStyle(commonRoute.SystemStyleId).SystemCategory
             );
 
