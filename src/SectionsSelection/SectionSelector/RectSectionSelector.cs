@@ -92,7 +92,7 @@ namespace TalbeTra.Modules.SectionsSelection.SectionSelector
         {
             // Flow over 3600 gives a per-second figure; the result is rounded to the nearest
             // multiple of 50.
-            var unknownSize = System.Math.Round(ductConsumption / 3600 / m_averageSpeed * System.Math.Pow(10, 6) / knownSize / 50) * 50;
+            var unknownSize = System.Math.Round(ductConsumption / 3600 / m_averageSpeed * System.Math.Pow(10, 6) / knownSize / Step) * Step;
             return (int)unknownSize;
         }
 
