@@ -57,8 +57,8 @@ namespace TalbeTra.Modules.Algorithms
 
             IObjectWithPorts sourceModelObject = currentModelObjects.GetById(routeParams.SourceModelObjectId) as IObjectWithPorts;
             // When the source end is not an object with ports, its id is added as a neighbour
-            // directly. This covers an end that is itself a route or a route point, which lets two
-            // routes meeting at a shared end still link.
+            // directly. An end that is itself a route links the two routes; any other id, such as
+            // a route point, is dropped when the adjacency list is formed.
             if (sourceModelObject is not null)
                 collectPortConnectedRouteIds(sourceModelObject);
             else
